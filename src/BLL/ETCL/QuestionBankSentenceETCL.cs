@@ -1,0 +1,343 @@
+using DALMERO.BLL.ETCL.Model;
+using DALMERO.DAL;
+using DALMERO.DAL.Base;
+using DALMERO.DAL.Module;
+using DALMERO.Entity;
+using DALMERO.Infrastructure.Utility.ETCL;
+using DALMERO.Utility;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Data.Common;
+using System.Data.SqlClient;
+
+namespace DALMERO.BLL.ETCL
+{
+    /// <summary>
+    /// 题库句型 ETL
+    /// </summary>
+    public class QuestionBankSentenceETCL : ExcelWorkSheetETLTemplate
+    {
+        public QuestionBankSentenceETCL(WSUserInfo pUserInfo)
+            : base(pUserInfo)
+        {
+        }
+
+
+        protected override void SetColumnMappings()
+        {
+            base.Mapping.Add("QsMode", "题型", true);
+            base.Mapping.Add("EnTitle", "英文文本", true);
+            base.Mapping.Add("CnTitle", "中文文本", true);
+            base.Mapping.Add("TenseType", "时态", true);
+            base.Mapping.Add("VoiceType", "语态", true);
+            base.Mapping.Add("SentenceType", "句式", true);
+            base.Mapping.Add("EditionType", "版本", true);
+           
+        }
+
+
+        protected override Infrastructure.Utility.ETCL.IExcelETLDataItem[] Transfer(System.Data.DataTable pSourceDataTable)
+        {
+            List<IExcelETLDataItem> classes = new List<IExcelETLDataItem>();
+            if (pSourceDataTable != null && pSourceDataTable.Rows.Count > 0)
+            {
+                EnsureDataTableStructureIsValidate(pSourceDataTable, Mapping.GetMustExistsTargetColumnNames());
+                WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
+                TrimTransferor trimTranstor = new TrimTransferor();
+                for (int i = 0; i < pSourceDataTable.Rows.Count; i++)
+                {
+                    DataRow row = pSourceDataTable.Rows[i];
+                    QsBankETCLDataItem QsBankETCLDataItem = new QsBankETCLDataItem();
+
+                    //试题题型
+                    QsBankETCLDataItem.QsMode = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("QsMode"), trimTranstor);
+                    //英文文本                    
+                    QsBankETCLDataItem.EnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EnTitle"), trimTranstor);
+                    //中文文本
+                    QsBankETCLDataItem.CnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("CnTitle"), trimTranstor);
+                    //时态
+                    QsBankETCLDataItem.TenseType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("TenseType"), trimTranstor);
+                    //语态
+                    QsBankETCLDataItem.VoiceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("VoiceType"), trimTranstor);
+                    //句式
+                    QsBankETCLDataItem.SentenceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("SentenceType"), trimTranstor);
+                    //版本
+                    QsBankETCLDataItem.EditionType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EditionType"), trimTranstor);
+                     
+                    QsBankETCLDataItem.RowIndex = i + 1;
+                    QsBankETCLDataItem.SheetName = CurrentWorkSheet.Name;
+                    classes.Add(QsBankETCLDataItem);
+                }
+            }
+            return classes.ToArray();
+        }
+
+
+        protected override bool Check(Infrastructure.Utility.ETCL.IExcelETLDataItem[] pDataItems, string SheetName, out Infrastructure.Utility.ETCL.CheckResult[] oResults, out Infrastructure.Utility.ETCL.IExcelETLDataItem[] pCheckItems)
+        {
+
+            WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
+            //题干字典类
+            QuestionBankDAO QBDao = new QuestionBankDAO(userInfo);
+            //时态
+            DataTable dtp = QBDao.GetQsCommonType("Q007").Tables[0];
+            //语态
+            DataTable dtc = QBDao.GetQsCommonType("Q008").Tables[0];
+            //句式
+            DataTable dts = QBDao.GetQsCommonType("Q006").Tables[0];
+            //版本
+            DataTable dtv = QBDao.GetQsCommonType("Q001").Tables[0];
+            //题型
+            DataTable dtq = QBDao.GetQuestionModeList().Tables[1];
+
+            bool isOk = true;
+            List<CheckResult> lstCheckResult = new List<CheckResult>();
+            QsBankETCLDataItem[] items = null;
+            List<IExcelETLDataItem> Lst = new List<IExcelETLDataItem>();
+
+
+
+            items = base.ConvertTo<QsBankETCLDataItem>(pDataItems).ToArray();
+            if (items != null && items.Length > 0)
+            {
+                Infrastructure.Utility.ISpecification<Infrastructure.Utility.ETCL.IETLDataItem> notNullChecker = new Infrastructure.Utility.ETCL.NotNullChecker();
+                for (int i = 0; i < items.Length; i++)
+                {
+                    //本行数据
+                    QsBankETCLDataItem _CurrentItem = items[i];
+                    if (string.IsNullOrEmpty(_CurrentItem.QsMode))
+                    {
+                        isOk = false;
+                        CheckResult _CheckResult = new CheckResult();
+                        _CheckResult.CheckedDataItem = _CurrentItem;
+                        _CheckResult.CheckType = CheckType.SchemaCheck;
+                        _CheckResult.ServerityLevel = ServerityLevel.Error;
+                        _CheckResult.Message = string.Format("[{0}]不能为空.", base.Mapping.GetTargetColumnNameBy("QsMode"));
+
+                        lstCheckResult.Add(_CheckResult);
+                    }
+
+                    string PID = "";
+                    //时态
+                    if (!string.IsNullOrEmpty(_CurrentItem.TenseType))
+                    {
+                        DataRow[] dr = dtp.Select(" Value='" + _CurrentItem.TenseType.Replace("'", "''") + "'");
+                        if (dr.Length > 0)
+                        {
+                            if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
+                            {
+                                DataRow[] drp = dtp.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                if (drp.Length > 0)
+                                {
+                                    PID = drp[0]["Key"].ToString() + ",";
+                                }
+                            }
+                            _CurrentItem.TenseTypeID = PID + dr[0]["Key"].ToString();
+
+                        }
+                        else
+                        {
+                            isOk = false;
+                            CheckResult _CheckResult = new CheckResult();
+                            _CheckResult.CheckedDataItem = _CurrentItem;
+                            _CheckResult.CheckType = CheckType.SchemaCheck;
+                            _CheckResult.ServerityLevel = ServerityLevel.Error;
+                            _CheckResult.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", base.Mapping.GetTargetColumnNameBy("TenseType"), _CurrentItem.TenseType);
+
+                            lstCheckResult.Add(_CheckResult);
+                        }
+                    }
+
+                    PID = "";
+                    //语态
+                    if (!string.IsNullOrEmpty(_CurrentItem.VoiceType))
+                    {
+                        DataRow[] dr = dtc.Select(" Value='" + _CurrentItem.VoiceType.Replace("'", "''") + "'");
+                        if (dr.Length > 0)
+                        {
+                            if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
+                            {
+                                DataRow[] drp = dtc.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                if (drp.Length > 0)
+                                {
+                                    PID = drp[0]["Key"].ToString() + ",";
+                                }
+                            }
+                            _CurrentItem.VoiceTypeID = PID + dr[0]["Key"].ToString();
+
+                        }
+                        else
+                        {
+                            isOk = false;
+                            CheckResult _CheckResult = new CheckResult();
+                            _CheckResult.CheckedDataItem = _CurrentItem;
+                            _CheckResult.CheckType = CheckType.SchemaCheck;
+                            _CheckResult.ServerityLevel = ServerityLevel.Error;
+                            _CheckResult.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", base.Mapping.GetTargetColumnNameBy("VoiceType"), _CurrentItem.VoiceType);
+
+                            lstCheckResult.Add(_CheckResult);
+                        }
+                    }
+
+
+                    PID = "";
+                    //句式
+                    if (!string.IsNullOrEmpty(_CurrentItem.SentenceType))
+                    {
+                        DataRow[] dr = dts.Select(" Value='" + _CurrentItem.SentenceType.Replace("'", "''") + "'");
+                        if (dr.Length > 0)
+                        {
+                            if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
+                            {
+                                DataRow[] drp = dts.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                if (drp.Length > 0)
+                                {
+                                    PID = drp[0]["Key"].ToString() + ",";
+                                }
+                            }
+                            _CurrentItem.SentenceTypeID = PID + dr[0]["Key"].ToString();
+
+                        }
+                        else
+                        {
+                            isOk = false;
+                            CheckResult _CheckResult = new CheckResult();
+                            _CheckResult.CheckedDataItem = _CurrentItem;
+                            _CheckResult.CheckType = CheckType.SchemaCheck;
+                            _CheckResult.ServerityLevel = ServerityLevel.Error;
+                            _CheckResult.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", base.Mapping.GetTargetColumnNameBy("SentenceType"), _CurrentItem.SentenceType);
+
+                            lstCheckResult.Add(_CheckResult);
+                        }
+                    }
+
+
+                    //版本
+                    if (!string.IsNullOrEmpty(_CurrentItem.EditionType))
+                    {
+                        DataRow[] dr = dtv.Select(" Value='" + _CurrentItem.EditionType.Replace("'", "''") + "'");
+                        if (dr.Length > 0)
+                        {
+                            _CurrentItem.EditionTypeID = dr[0]["Key"].ToString();
+
+                        }
+                        else
+                        {
+                            isOk = false;
+                            CheckResult _CheckResult = new CheckResult();
+                            _CheckResult.CheckedDataItem = _CurrentItem;
+                            _CheckResult.CheckType = CheckType.SchemaCheck;
+                            _CheckResult.ServerityLevel = ServerityLevel.Error;
+                            _CheckResult.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", base.Mapping.GetTargetColumnNameBy("EditionType"), _CurrentItem.EditionType);
+
+                            lstCheckResult.Add(_CheckResult);
+                        }
+                    }
+
+                    //题型
+                    if (!string.IsNullOrEmpty(_CurrentItem.QsMode))
+                    {
+                        DataRow[] dr = dtq.Select(" ModeName='" + _CurrentItem.QsMode.Replace("'", "''") + "'");
+                        if (dr.Length > 0)
+                        {
+                            _CurrentItem.QsModeID = dr[0]["TID"].ToString();
+
+                        }
+                        else
+                        {
+                            isOk = false;
+                            CheckResult _CheckResult = new CheckResult();
+                            _CheckResult.CheckedDataItem = _CurrentItem;
+                            _CheckResult.CheckType = CheckType.SchemaCheck;
+                            _CheckResult.ServerityLevel = ServerityLevel.Error;
+                            _CheckResult.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", base.Mapping.GetTargetColumnNameBy("QsMode"), _CurrentItem.QsMode);
+
+                            lstCheckResult.Add(_CheckResult);
+                        }
+                    }
+                    Lst.Add(_CurrentItem);
+                }
+            }
+
+            pCheckItems = Lst.ToArray();
+            oResults = lstCheckResult.ToArray();
+            return isOk;
+        }
+
+
+        protected override int Load(Infrastructure.Utility.ETCL.IExcelETLDataItem[] pItems)
+        {
+            if (pItems != null && pItems.Length > 0)
+            {
+                WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
+                //创建事务
+                TransactionHelper t = new TransactionHelper(userInfo);
+                QsBankETCLDataItem[] items = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
+                QsBankETCLDataItem[] newUnittestItems = null;
+                newUnittestItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
+                IDbTransaction transaction = t.CreateTransaction();
+                using (transaction.Connection)
+                {
+                    try
+                    {
+                        MS71_QuestionsBankDAO ms71DAO = new MS71_QuestionsBankDAO(userInfo);
+                        //新增的数据
+                        MS71_QuestionsBankInfo entity = new MS71_QuestionsBankInfo();
+
+                        for (int i = 0; i < newUnittestItems.Length; i++)
+                        {
+                            QsBankETCLDataItem unittestETLDataItem = newUnittestItems[i];
+
+                            Guid tid = Guid.NewGuid();
+
+                            entity = new MS71_QuestionsBankInfo();
+                            entity.TID = tid ;
+                            entity.ele_Mode = "题干";                                              
+                            entity.Qs_Mode = unittestETLDataItem.QsModeID;/*试题题型*/
+                            entity.IsShowAudio = 1;
+                            entity.IsShowImg= 1;
+                            entity.IsShowTitle = 1;
+                            entity.IsEnabled = 0;
+                            if (!string.IsNullOrEmpty(unittestETLDataItem.TenseTypeID))
+                            {
+                                entity.tense_type = unittestETLDataItem.TenseTypeID;/*时态*/
+                            }
+                            if (!string.IsNullOrEmpty(unittestETLDataItem.VoiceTypeID))
+                            {
+                                entity.voice_type = unittestETLDataItem.VoiceTypeID;/*语态*/
+                            }
+                            if (!string.IsNullOrEmpty(unittestETLDataItem.SentenceTypeID))
+                            {
+                                entity.sentence_type = unittestETLDataItem.SentenceTypeID;/*句式*/
+                            }
+                            if (!string.IsNullOrEmpty(unittestETLDataItem.EditionTypeID))
+                            {
+                                entity.edition_type = unittestETLDataItem.EditionTypeID;/*版本*/
+                            }
+                            
+                            
+                            ms71DAO.Create(entity, transaction);
+                        }
+                        transaction.Commit();
+                    }
+                    catch
+                    {
+                        if (transaction.Connection != null && transaction.Connection.State == ConnectionState.Open)
+                        {
+                            transaction.Rollback();
+                        }
+                        throw;
+                    }
+                }
+                return newUnittestItems.Length ;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        
+    }
+}

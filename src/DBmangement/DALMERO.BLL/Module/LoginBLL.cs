@@ -1,0 +1,13 @@
+using DALMERO.BLL.Base;
+using WS.DAL.Module;
+using WS.Entity.Module;
+
+namespace DALMERO.BLL.Module
+{
+    /// <summary>
+    /// 登录业务类
+    /// </summary>
+    class LoginBLL
+    {
+    }
+}
