@@ -1,10 +1,10 @@
 using DALMERO.BLL.ETCL.Model;
-using DALMERO.DAL;
-using DALMERO.DAL.Base;
-using DALMERO.DAL.Module;
-using DALMERO.Entity;
+using WS.DAL;
+using WS.DAL.Base;
+using WS.DAL.Module;
+using WS.Entity;
 using DALMERO.Infrastructure.Utility.ETCL;
-using DALMERO.Utility;
+using WS.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

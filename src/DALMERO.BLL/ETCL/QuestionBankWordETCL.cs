@@ -5,13 +5,12 @@ using System.Data;
 
 using DALMERO.Infrastructure.Utility.ETCL;
 using DALMERO.BLL.ETCL.Model;
-using DALMERO.Infrastructure.Utility.Data;
-using DALMERO.DAL.Module;
-using DALMERO.Entity;
+using WS.DAL.Module;
+using WS.Entity;
 using DALMERO.Infrastructure.Utility;
-using DALMERO.DAL;
-using DALMERO.Utility;
-using DALMERO.DAL.Base;
+using WS.DAL;
+using WS.Utility;
+using WS.DAL.Base;
 
 
 namespace DALMERO.BLL.ETCL

@@ -1,11 +1,7 @@
 using System.Data;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using WS.Entity.Module;
-using WS.Entity.Setting;
 using NPOI.XWPF.UserModel;
-using Aspose.Cells;
-using WS.Infrastructure.Utility.Serializer;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;

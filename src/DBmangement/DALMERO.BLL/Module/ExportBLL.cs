@@ -11,9 +11,6 @@ using System.Linq;
 using System.Text;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using WS.Entity.Module;
-using WS.Entity.Setting;
-using WS.Infrastructure.Utility.Serializer;
 using WS.Utility;
 
 namespace DALMERO.BLL.Module

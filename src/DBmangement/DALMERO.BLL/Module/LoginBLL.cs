@@ -1,6 +1,5 @@
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using WS.Entity.Module;
 
 namespace DALMERO.BLL.Module
 {

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using WS.Infrastructure.Utility.App;
+using DALMERO.Infrastructure.Utility.App;
 using WS.Utility;
 
 namespace DALMERO.BLL.Module

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using WS.Entity.Module;
 using WS.Utility;
 
 namespace DALMERO.BLL.Module

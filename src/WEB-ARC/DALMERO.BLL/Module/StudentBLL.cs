@@ -4,7 +4,6 @@ using WS.DAL.Base;
 using WS.DAL.Module;
 using WS.Utility;
 using WS.Entity;
-using DALMERO.BLL.Common;
 using DALMERO.BLL.Base;
 namespace DALMERO.BLL.Module
 {

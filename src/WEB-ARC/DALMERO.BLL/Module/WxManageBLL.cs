@@ -8,7 +8,6 @@ using WS.DAL.Base;
 using WS.DAL.Module;
 using WS.Utility;
 using WS.Entity;
-using DALMERO.BLL.Common;
 using DALMERO.BLL.Base;
 using System.Collections.Generic;
 using System.Drawing;

@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using System.Linq;
 using DALMERO.BLL.Base;
-using DALMERO.DAL.Module;
-using DALMERO.Utility;
+using WS.DAL.Module;
+using WS.Utility;
 using DALMERO.Infrastructure.Utility.App;
 
 namespace DALMERO.BLL.Module

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using DALMERO.BLL.Base;
-using DALMERO.DAL.Module;
-using DALMERO.Utility;
+using WS.DAL.Module;
+using WS.Utility;
 
 namespace DALMERO.BLL.Module
 {

@@ -3,16 +3,16 @@ using System.Data;
 using System.Collections.Generic;
 
 using DALMERO.Infrastructure.Utility.ETCL;
-using DALMERO.Utility;
+using WS.Utility;
 using DALMERO.Infrastructure.Utility.App;
 
 using DALMERO.BLL.ETCL.Model;
 using System.Linq;
 using DALMERO.BLL.Module;
-using DALMERO.DAL;
-using DALMERO.DAL.Base;
-using DALMERO.DAL.Module;
-using DALMERO.Entity;
+using WS.DAL;
+using WS.DAL.Base;
+using WS.DAL.Module;
+using WS.Entity;
 using System.Data.SqlClient;
 
 namespace DALMERO.BLL.ETCL
@@ -107,7 +107,7 @@ namespace DALMERO.BLL.ETCL
         /// <returns></returns>
         protected override bool Check(IExcelETLDataItem[] pDataItems, String SheetName, out CheckResult[] oResults, out IExcelETLDataItem[] pCheckItems)
         {
-            DALMERO.Utility.WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
+            WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
             
 
             DataTable olvDataSourchDt = new ConsultBLL(userInfo).GetChannelList().Tables[0];
@@ -299,7 +299,7 @@ namespace DALMERO.BLL.ETCL
         {
             if (pItems != null && pItems.Length > 0)
             {
-                DALMERO.Utility.WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
+                WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
 
                 //源转换
                 IEnumerable<ConsultETCLDataItem> sourceItems = ConvertTo<ConsultETCLDataItem>(pItems);

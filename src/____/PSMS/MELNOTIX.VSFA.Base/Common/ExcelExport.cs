@@ -11,22 +11,22 @@ using NPOI.POIFS.FileSystem;
 using NPOI.XSSF.UserModel;   //引入Excel2007空间下的引用
 using System.Xml;
 using System.Data.OleDb;
-using DALMERO.Utility;
+using WS.Utility;
 using System.Web.UI.WebControls;
 
 namespace MELNOTIX.VSFA.Web.Base.Common
 {
     public class ExcelExport
     {
-        private DALMERO.Utility.WSUserInfo _currentUserInfo;
+        private WSUserInfo _currentUserInfo;
         private dynamic workbook;
         private string ExportConfig = "";
-        public ExcelExport(DALMERO.Utility.WSUserInfo CurrentUserInfo)
+        public ExcelExport(WSUserInfo CurrentUserInfo)
         {
             this.CurrentUserInfo = CurrentUserInfo;
             ExportConfig = "02";
         }
-        public DALMERO.Utility.WSUserInfo CurrentUserInfo
+        public WSUserInfo CurrentUserInfo
         {
             get { return _currentUserInfo; }
             set { _currentUserInfo = value; }
@@ -333,7 +333,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     {
                         try
                         {
-                            switch (treeData[j].CellType.Split(',')[0])
+                            switch (treeData[j].CellType.Split('.')[0])
                             {
                                 case "0"://int型　
                                     cellStyle.DataFormat = NPOI.HSSF.UserModel.HSSFDataFormat.GetBuiltinFormat(treeData[j].CellType);
@@ -401,8 +401,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                         int k = int.Parse(columnA[j].ToString());
                         if (dt.Columns[k].ColumnName == "_Hyperlink")
                         {
-                            NPOI.HSSF.UserModel.HSSFHyperlink link = new NPOI.HSSF.UserModel.HSSFHyperlink(NPOI.SS.UserModel.HyperlinkType.Url);
-                            link.Address = @"PhotoDir\" + i;
+                            NPOI.XSSF.UserModel.XSSFHyperlink link = new NPOI.XSSF.UserModel.XSSFHyperlink(NPOI.SS.UserModel.HyperlinkType.Url);
+                            link.Address = "PhotoDir/" + i;
                             sheet.GetRow(i).GetCell(k).Hyperlink = link;
                             NPOI.SS.UserModel.IFont hlink_font = workbook.CreateFont();
                             hlink_font.Color = NPOI.HSSF.Util.HSSFColor.Blue.Index;
@@ -436,10 +436,10 @@ namespace MELNOTIX.VSFA.Web.Base.Common
             //命名
             string PhotoDirName = "PhotoDir";
             //路径
-            string PhotoDirPath = "E:\\";
+            string PhotoDirPath = "E:/";
             //文件夹创建文件夹
             System.IO.Directory.CreateDirectory(PhotoDirPath + PhotoDirName);
-            System.IO.Directory.CreateDirectory(PhotoDirPath + PhotoDirName + "\\" + PhotoDirName);
+            System.IO.Directory.CreateDirectory(PhotoDirPath + PhotoDirName + "/" + PhotoDirName);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 //1复制图片
@@ -447,7 +447,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                 for (int j = 0; j < arrayPhoto.Length; j++)
                 {
                     string filepath = FileStorage.GetFilePath(this.CurrentUserInfo, arrayPhoto[j].ToString());
-                    string newPhotoFilePath = PhotoDirPath + PhotoDirName + "\\" + PhotoDirName + "\\" + (i + 1);
+                    string newPhotoFilePath = PhotoDirPath + PhotoDirName + "/" + PhotoDirName + "/" + (i + 1);
                     //原路径文件夹下文件拷贝
                     if (!System.IO.Directory.Exists(newPhotoFilePath))
                     {
@@ -457,7 +457,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     {
                         System.IO.File.Copy
                           (filepath,
-                          newPhotoFilePath + "\\" + j + "." + filepath.Split('.')[1]
+                          newPhotoFilePath + "/" + j + "." + filepath.Split('.')[1]
                           , true);
                     }
                     catch
@@ -465,7 +465,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     }
                 }
             }
-            System.IO.File.WriteAllBytes(PhotoDirPath + PhotoDirName + "\\" + "QuoteReport" + fileEx, WriteToStream().ToArray());
+            System.IO.File.WriteAllBytes(PhotoDirPath + PhotoDirName + "/" + "QuoteReport" + fileEx, WriteToStream().ToArray());
             FileFolder.SetDirAttrNormal(PhotoDirPath + PhotoDirName);
             //压缩下载
 
@@ -475,8 +475,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                 System.IO.Directory.CreateDirectory(PhotoDirPath + "PhotoDown");
             }
 
-            FileFolder.CompressDirectory(PhotoDirPath + PhotoDirName, PhotoDirPath + "PhotoDown\\ExcelAndPhoto" + name + ".zip", 9, 4);
-            FileInfo fileInfoNew = new FileInfo(PhotoDirPath + "PhotoDown\\ExcelAndPhoto" + name + ".zip");
+            FileFolder.CompressDirectory(PhotoDirPath + PhotoDirName, PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip", 9, 4);
+            FileInfo fileInfoNew = new FileInfo(PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip");
         }
         private void InitializeWorkbook()
         {

@@ -1,0 +1,247 @@
+-- DALMERO: the tables the business layer reads and writes (MariaDB).
+-- Ids are varchar(36); every school-level row carries ClientID (the school) and IsDelete.
+
+-- client schools of the platform
+CREATE TABLE MS01_Client (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientName varchar(100),
+  MicCode varchar(20),
+  IsDelete int NOT NULL DEFAULT 0,
+  CreateDateTime datetime
+);
+
+-- staff (teachers, sales, principals); queries read TID as ContactPersonId
+CREATE TABLE MS03_ContactPerson (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  UserName varchar(50),
+  RealName varchar(50),
+  Password varchar(100),
+  Pic_Url varchar(200),
+  Telephone varchar(30),
+  OrganizationID varchar(36),
+  AccountStatus int DEFAULT 1,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- organisations (departments, positions) of a school
+CREATE TABLE MS05_Organization (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  OrgName varchar(100),
+  ParentID varchar(36),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- WeChat accounts
+CREATE TABLE MS10_WeChart_Person (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  UserName varchar(50),
+  OpenID varchar(100),
+  SchoolID varchar(36),
+  AccType varchar(20),
+  MicCode varchar(20),
+  OrgPersonID varchar(36),
+  OrgPersonName varchar(50),
+  Password varchar(100),
+  WeImgUrl varchar(300),
+  WeName varchar(100),
+  PhoneNo varchar(30),
+  Remark varchar(100),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- students; queries read TID as StudentID
+CREATE TABLE MS15_Student (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  StudentName varchar(50),
+  UserName varchar(50),
+  Password varchar(100),
+  Photo_Url varchar(200),
+  OpenID varchar(100),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- sales and market groups: GroupType is the organisation (市场/销售) the group belongs to
+CREATE TABLE MS42_DepartmentGroup (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  GroupName varchar(100),
+  ManagePersonID varchar(36),
+  GroupType varchar(36),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS42_01_GroupMember (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  GroupID varchar(36),
+  PersonID varchar(36),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- enquiries
+CREATE TABLE MS46_SaleConsult (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  OrderNo varchar(30),
+  CustomSource varchar(20),
+  StudentID varchar(36),
+  StudentName varchar(50),
+  Sex int,
+  ParentName varchar(50),
+  ParentTel varchar(30),
+  OldSchoolName varchar(100),
+  InvitationPerson varchar(50),
+  Birthday varchar(10),
+  ChannelID int,
+  ConsultType int,
+  IntentionLevel int,
+  ListCourseID varchar(200),
+  ListCourseName varchar(300),
+  Content varchar(1000),
+  Stage varchar(50),
+  LastFollowType int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS46_03_FollowTypeLog (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ConsultID varchar(36),
+  FollowType int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- resources (products) a person has in a school, and their monthly orders
+CREATE TABLE MS62_Person_Resources (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  PersonID varchar(36),
+  ProductID varchar(36),
+  PType varchar(20),
+  IsRenew int,
+  ThisPayDate datetime,
+  NextPayDate datetime,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS63_SchoolOrder_InMonths (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  OrderNo varchar(30),
+  ReleID varchar(36),
+  OrderAmount decimal(12,2),
+  IsPay int,
+  PayDate datetime,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- question bank
+CREATE TABLE MS71_QuestionsBank (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ele_Mode varchar(20),
+  Qs_Mode varchar(36),
+  IsShowAudio int,
+  IsShowImg int,
+  IsShowTitle int,
+  IsEnabled int,
+  word_type varchar(100),
+  name_type varchar(100),
+  vowel_type varchar(100),
+  consonant_type varchar(100),
+  edition_type varchar(100),
+  tense_type varchar(100),
+  voice_type varchar(100),
+  sentence_type varchar(100),
+  theme_type varchar(100),
+  scene_type varchar(100),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- questions copied into exams, with their options, line pictures and word audio
+CREATE TABLE TS72_01_ExamDetail (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ExamID varchar(36),
+  OriginalQuestionID varchar(36),
+  Qs_Mode varchar(36),
+  Qs_Img varchar(300),
+  Qs_Audio varchar(300),
+  OriginalQsCode varchar(50),
+  IsShowTitle int,
+  IsShowImg int,
+  IsShowAudio int,
+  Score int,
+  sort int,
+  EN_Title varchar(1000),
+  CN_Title varchar(1000),
+  Answer varchar(200),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS72_02_ExamDetail_Options (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  DetailID varchar(36),
+  OriginalOptionID varchar(36),
+  OptionText varchar(500),
+  OptionImg varchar(300),
+  OptionAudio varchar(300),
+  Code varchar(10),
+  sort int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS72_03_ExamDetail_LineImgs (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  DetailID varchar(36),
+  OriginalImgID varchar(36),
+  ImgType varchar(10),
+  ImgUrl varchar(300),
+  sort int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS72_04_ExamDetail_WordAudio (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  DetailID varchar(36),
+  AudioUrl varchar(300),
+  sort int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);

@@ -1,0 +1,26 @@
+using System;
+
+namespace WS.Entity
+{
+    /// <summary>
+    /// 试卷题目 (表 TS72_01_ExamDetail)
+    /// </summary>
+    public class TS72_01_ExamDetailInfo
+    {
+        public Guid? TID { get; set; }
+        public string ExamID { get; set; }
+        public string OriginalQuestionID { get; set; }
+        public string Qs_Mode { get; set; }
+        public string Qs_Img { get; set; }
+        public string Qs_Audio { get; set; }
+        public string OriginalQsCode { get; set; }
+        public int? IsShowTitle { get; set; }
+        public int? IsShowImg { get; set; }
+        public int? IsShowAudio { get; set; }
+        public int? Score { get; set; }
+        public int? sort { get; set; }
+        public string EN_Title { get; set; }
+        public string CN_Title { get; set; }
+        public string Answer { get; set; }
+    }
+}
