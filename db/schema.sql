@@ -245,3 +245,24 @@ CREATE TABLE TS72_04_ExamDetail_WordAudio (
   CreateDateTime datetime,
   IsDelete int NOT NULL DEFAULT 0
 );
+
+-- question-bank dictionaries (TypeCode Q001 版本, Q002 场景, Q003 词类, Q005 分类, Q006 句式,
+-- Q007 时态, Q008 语态, Q009 主题, Q010 元音, Q011 辅音); ParentID is empty at the top level
+CREATE TABLE MS69_QsCommonType (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  TypeCode varchar(10),
+  ParentID varchar(36),
+  `Key` varchar(50),
+  `Value` varchar(100),
+  sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- question modes (题型); ParentID is empty at the top level
+CREATE TABLE MS70_QuestionMode (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ParentID varchar(36),
+  ModeName varchar(50),
+  sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
