@@ -116,6 +116,8 @@ CREATE TABLE MS46_SaleConsult (
   Content varchar(1000),
   Stage varchar(50),
   LastFollowType int,
+  FollowPersonID varchar(36),
+  NextFollowDate datetime,
   CreatePersonID varchar(36),
   CreateDateTime datetime,
   IsDelete int NOT NULL DEFAULT 0
@@ -126,6 +128,57 @@ CREATE TABLE TS46_03_FollowTypeLog (
   ClientID varchar(36),
   ConsultID varchar(36),
   FollowType int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- system dictionaries of the consult pages: DictType ConsultType (名单来源), IntentionLevel (意向度),
+-- FollowType (跟进方式), Label (标签)
+CREATE TABLE MS00_Dictionary (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  DictType varchar(30),
+  `Key` int,
+  `Value` varchar(100),
+  sort int
+);
+
+-- channels an enquiry comes from (渠道来源)
+CREATE TABLE MS47_Channel (
+  ChannelID int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ClientID varchar(36),
+  ChannelName varchar(100),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- courses a school offers
+CREATE TABLE MS20_Course (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  CourseName varchar(100),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- appointments (visits, audition classes) of enquiries
+CREATE TABLE TS46_02_Appoint (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ConsultID varchar(36),
+  AppointDate datetime,
+  IsArrive int,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- orders signed for enquiries
+CREATE TABLE MS48_ConsultOrder (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ConsultID varchar(36),
+  OrderAmount decimal(12,2),
+  PaidAmount decimal(12,2),
+  OrderDate datetime,
   CreatePersonID varchar(36),
   CreateDateTime datetime,
   IsDelete int NOT NULL DEFAULT 0

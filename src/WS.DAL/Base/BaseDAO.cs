@@ -72,7 +72,7 @@ namespace WS.DAL.Base
 
         private void Execute(string pSql, object pParams, IDbTransaction pTran, Action<MySqlCommand> pAction)
         {
-            Dictionary<string, object> values = new Dictionary<string, object>();
+            Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             values["SchoolID"] = CurrentUserInfo == null ? null : CurrentUserInfo.SchoolID;
             values["PersonID"] = CurrentUserInfo == null ? null : CurrentUserInfo.PersonID;
             IDictionary<string, object> given = pParams as IDictionary<string, object>;
