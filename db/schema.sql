@@ -6,8 +6,41 @@ CREATE TABLE MS01_Client (
   TID varchar(36) NOT NULL PRIMARY KEY,
   ClientName varchar(100),
   MicCode varchar(20),
+  ClientType varchar(36),
+  IsLeague int NOT NULL DEFAULT 0,
+  ManagePersonID varchar(36),
   IsDelete int NOT NULL DEFAULT 0,
   CreateDateTime datetime
+);
+
+-- kinds of client school
+CREATE TABLE MS02_ClientType (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  TypeName varchar(50),
+  Sort int
+);
+
+-- the platform's service log of a client school (ClientID: the school served)
+CREATE TABLE TS01_01_ServerLog (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  Title varchar(200),
+  Content varchar(2000),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- the stages a client school has gone through
+CREATE TABLE TS01_02_ClientStage (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  StageName varchar(50),
+  StageDate datetime,
+  Remark varchar(500),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
 );
 
 -- staff (teachers, sales, principals); queries read TID as ContactPersonId
@@ -32,6 +65,42 @@ CREATE TABLE MS05_Organization (
   ClientID varchar(36),
   OrgName varchar(100),
   ParentID varchar(36),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- menus of the system; ParentCode is the MenuCode of the parent menu
+CREATE TABLE MS06_Menu (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  MenuCode varchar(20),
+  MenuName varchar(50),
+  ParentCode varchar(20),
+  MenuLevel int,
+  MenuUrl varchar(200),
+  Sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- the menus an organisation may use
+CREATE TABLE TS05_01_OrgMenu (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  OrgID varchar(36),
+  MenuID varchar(36),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- monthly salaries of the staff; LabelDate is the month (yyyy-MM)
+CREATE TABLE MS07_Salary (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  PersonID varchar(36),
+  LabelDate varchar(7),
+  Salary decimal(12,2),
+  Bonus decimal(12,2),
   CreatePersonID varchar(36),
   CreateDateTime datetime,
   IsDelete int NOT NULL DEFAULT 0
