@@ -245,3 +245,178 @@ CREATE TABLE TS72_04_ExamDetail_WordAudio (
   CreateDateTime datetime,
   IsDelete int NOT NULL DEFAULT 0
 );
+
+-- classes, their course and class types, and the students in each class
+CREATE TABLE MS20_Class (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ClassNo int,
+  ClassName varchar(100),
+  CourseTypeID varchar(36),
+  ClassTypeID varchar(36),
+  TeacherID varchar(36),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS21_CourseType (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  TypeName varchar(100),
+  Sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS22_ClassType (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  TypeName varchar(100),
+  Sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS20_01_ClassStudent (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ClassID varchar(36),
+  StudentID varchar(36),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- notices: NoticeType 1 system (platform, all schools), 2 school; who has seen which
+CREATE TABLE MS30_Notice (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  NoticeType int,
+  Title varchar(200),
+  Content varchar(4000),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS30_01_NoticeSee (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  NoticeID varchar(36),
+  CreatePersonID varchar(36),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- community posts (PostType 1..3) and their notes; a reply's ParentID is the note it answers
+CREATE TABLE MS35_Community (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  PostType varchar(20),
+  MainContent varchar(4000),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS35_01_CommunityNote (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  CommunityID varchar(36),
+  ParentID varchar(36),
+  MainContent varchar(4000),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- likes of records (RType: the kind of record) and shares of records (RecordTableName)
+CREATE TABLE MS36_Laud (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  RecordID varchar(36),
+  RType varchar(50),
+  CreatePersonID varchar(36),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS37_Share (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  RecordID varchar(36),
+  RecordTableName varchar(50),
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- weekly tests (templates, common ones by type) and a person's level records
+-- (evaluation type, star level, class, quick note and image)
+CREATE TABLE MS80_Activity (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ActName varchar(100),
+  ActType varchar(20),
+  Content varchar(4000),
+  IsTemplate int NOT NULL DEFAULT 0,
+  IsCommon int NOT NULL DEFAULT 0,
+  CreatePersonID varchar(36),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS80_01_WA_Level (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ActivityID varchar(36),
+  PersonID varchar(36),
+  AType int,
+  Level int,
+  ClassNo int,
+  Content varchar(4000),
+  ImgUrl varchar(300),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- costs: types (numbered by TypeNo, which details and models name as CostType), models, details
+CREATE TABLE MS90_CostType (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  TypeNo int,
+  TypeName varchar(100),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS91_CostModel (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  ModelName varchar(100),
+  CostType int,
+  Amount decimal(12,2),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE TS90_01_CostDetail (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  CostType int,
+  Amount decimal(12,2),
+  CostDate date,
+  Remark varchar(500),
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+-- score settings (SetType 'system': the platform's, for all schools) and students' cashed scores
+CREATE TABLE MS95_ScoreSet (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  SetType varchar(20),
+  SetName varchar(100),
+  Score int,
+  IsDelete int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE MS96_ScoreCash (
+  TID varchar(36) NOT NULL PRIMARY KEY,
+  ClientID varchar(36),
+  StudentID varchar(36),
+  Score int,
+  Remark varchar(200),
+  CreateDateTime datetime,
+  IsDelete int NOT NULL DEFAULT 0
+);

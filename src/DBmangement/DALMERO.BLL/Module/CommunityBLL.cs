@@ -69,7 +69,7 @@ namespace DALMERO.BLL.Module
                 InnerNoteList = new List<Note>();
                 if (dr.Length > 0)
                 {
-                    foreach (DataRow RowNote in dt.Rows)
+                    foreach (DataRow RowNote in dr)
                     {
                         oNote = new Note();
                         oNote.TID = RowNote["TID"].ToString();
