@@ -386,6 +386,8 @@ CREATE TABLE MS70_QuestionMode (
   ParentID varchar(36),
   ModeName varchar(50),
   sort int,
+  IsDelete int NOT NULL DEFAULT 0
+);
 
 -- classes, their course and class types, and the students in each class
 CREATE TABLE MS20_Class (
