@@ -119,6 +119,12 @@ namespace DALMERO.BLL.Tests
             Assert.Equal("c3", Column(As("M").GetRemindDaily("", 0, 10), "ConsultID"));
             Assert.Equal("0|0|1|1", string.Join("|", s1.GetRemindNum().Tables[0].Rows[0].ItemArray));
             Assert.Equal("2|1|3000.00|1000.00", string.Join("|", As("P").GetSchoolAchieve("2026-03-01", "2026-03-31").Tables[0].Rows[0].ItemArray));
+
+            Db.Exec("insert into MS20_Class (TID, ClientID, ClassNo, ClassName) values (@p1, @p0, 1, '启蒙一班'), (@p2, @p0, 2, '提高班'), (uuid(), @p0, 3, '一班旧'), (uuid(), @p3, 1, '启蒙一班')",
+                school, Id("k1"), Id("k2"), Guid.NewGuid().ToString());
+            var classes = As("S1").GetAuditionClassList("一班", 0, 1);
+            Assert.Equal("k1", Column(classes, "ClassID"));
+            Assert.Equal(2L, classes.Tables[1].Rows[0][0]);
         }
 
         [Fact]
