@@ -10,13 +10,7 @@ namespace WS.DAL.Base
     {
         public TransactionHelper(WSUserInfo pUserInfo)
         {
-            CurrentUserInfo = pUserInfo;
         }
-
-        /// <summary>
-        /// 当前用户信息
-        /// </summary>
-        public WSUserInfo CurrentUserInfo { get; set; }
 
         /// <summary>
         /// 创建事务

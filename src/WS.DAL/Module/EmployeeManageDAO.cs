@@ -28,8 +28,7 @@ namespace WS.DAL.Module
         /// </summary>
         public DataSet GetOrgNodeList()
         {
-            return ExecuteDataSet("select TID as OrgID, OrgName, ParentID from MS05_Organization"
-                + " where ClientID=@SchoolID and IsDelete=0 order by CreateDateTime");
+            return new SalaryManageDAO(CurrentUserInfo).GetOrganizationList();
         }
 
         /// <summary>
