@@ -291,6 +291,8 @@ CREATE TABLE MS71_QuestionsBank (
   IsShowImg int,
   IsShowTitle int,
   IsEnabled int,
+  EN_Title varchar(1000),
+  CN_Title varchar(1000),
   word_type varchar(100),
   name_type varchar(100),
   vowel_type varchar(100),

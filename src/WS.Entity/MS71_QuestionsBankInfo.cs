@@ -14,6 +14,8 @@ namespace WS.Entity
         public int? IsShowImg { get; set; }
         public int? IsShowTitle { get; set; }
         public int? IsEnabled { get; set; }
+        public string EN_Title { get; set; }
+        public string CN_Title { get; set; }
         public string word_type { get; set; }
         public string name_type { get; set; }
         public string vowel_type { get; set; }

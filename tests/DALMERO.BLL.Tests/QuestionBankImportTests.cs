@@ -20,7 +20,8 @@ namespace DALMERO.BLL.Tests
                 + "('d1', 'Q003', null, 'n', '名词'), ('d2', 'Q003', 'd1', 'cn', '可数名词'), ('d3', 'Q005', '', 'A', '动物'), "
                 + "('d4', 'Q010', null, 'V1', 'a'), ('d5', 'Q011', null, 'C1', 'b'), ('d6', 'Q001', null, 'E1', '人教版'), "
                 + "('d7', 'Q007', null, 'T1', '一般现在时'), ('d8', 'Q008', null, 'VA', '主动'), ('d9', 'Q006', null, 'S1', '陈述句'), "
-                + "('d10', 'Q009', null, 'TH1', '家庭'), ('d11', 'Q002', null, 'SC1', '问路')");
+                + "('d10', 'Q009', null, 'TH1', '家庭'), ('d11', 'Q002', null, 'SC1', '问路'), "
+                + "('d12', 'Q007', null, 'PT', '过去时'), ('d13', 'Q007', 'd12', 'SP', '一般过去时')");
         }
 
         /// <summary>Writes a workbook whose sheets hold the given rows (the first row is the header).</summary>
@@ -65,22 +66,22 @@ namespace DALMERO.BLL.Tests
 
             Assert.Empty(results);
             Assert.Equal(2, count);
-            Assert.Equal("m-word|题干|n,cn|A|V1|C1|E1|0;m-word|题干|n|||||0".Split(';').OrderBy(s => s),
-                Stored(user.SchoolID, "Qs_Mode, ele_Mode, word_type, ifnull(name_type,''), ifnull(vowel_type,''), ifnull(consonant_type,''), ifnull(edition_type,''), IsEnabled").Split(';').OrderBy(s => s));
+            Assert.Equal("m-word|题干|cat|猫|n,cn|A|V1|C1|E1|0;m-word|题干|dog|狗|n|||||0".Split(';').OrderBy(s => s),
+                Stored(user.SchoolID, "Qs_Mode, ele_Mode, EN_Title, CN_Title, word_type, ifnull(name_type,''), ifnull(vowel_type,''), ifnull(consonant_type,''), ifnull(edition_type,''), IsEnabled").Split(';').OrderBy(s => s));
         }
 
         [Fact]
-        public void Sentence_questions_land_from_an_xls_file()
+        public void Sentence_questions_land_from_an_xls_file_with_a_child_tense()
         {
             var user = Db.NewUser();
-            string file = Excel(false, Sheet("句子", "题型,英文文本,中文文本,时态,语态,句式,版本", "句子翻译,I run,我跑,一般现在时,主动,陈述句,人教版"));
+            string file = Excel(false, Sheet("句子", "题型,英文文本,中文文本,时态,语态,句式,版本", "句子翻译,I ran,我跑了,一般过去时,主动,陈述句,人教版"));
             CheckResult[] results;
             int count;
 
             Assert.True(new QuestionBankSentenceETCL(user).Process(file, out results, out count));
 
             Assert.Equal(1, count);
-            Assert.Equal("m-sent|T1|VA|S1|E1", Stored(user.SchoolID, "Qs_Mode, tense_type, voice_type, sentence_type, edition_type"));
+            Assert.Equal("m-sent|I ran|我跑了|PT,SP|VA|S1|E1", Stored(user.SchoolID, "Qs_Mode, EN_Title, CN_Title, tense_type, voice_type, sentence_type, edition_type"));
         }
 
         [Fact]
@@ -94,7 +95,7 @@ namespace DALMERO.BLL.Tests
             Assert.True(new QuestionBankTalkETCL(user).Process(file, out results, out count));
 
             Assert.Equal(1, count);
-            Assert.Equal("m-sent|TH1|SC1|", Stored(user.SchoolID, "Qs_Mode, theme_type, scene_type, ifnull(edition_type,'')"));
+            Assert.Equal("m-sent|Where is it?|在哪?|TH1|SC1|", Stored(user.SchoolID, "Qs_Mode, EN_Title, CN_Title, theme_type, scene_type, ifnull(edition_type,'')"));
         }
 
         [Fact]

@@ -300,6 +300,8 @@ namespace DALMERO.BLL.ETCL
                             entity.IsShowImg= 1;
                             entity.IsShowTitle = 1;
                             entity.IsEnabled = 0;
+                            entity.EN_Title = unittestETLDataItem.EnTitle;
+                            entity.CN_Title = unittestETLDataItem.CnTitle;
                             if (!string.IsNullOrEmpty(unittestETLDataItem.TenseTypeID))
                             {
                                 entity.tense_type = unittestETLDataItem.TenseTypeID;/*时态*/

@@ -302,6 +302,8 @@ namespace DALMERO.BLL.ETCL
                             questionsbank.IsShowImg = 1;
                             questionsbank.IsShowTitle = 1;
                             questionsbank.IsEnabled = 0;
+                            questionsbank.EN_Title = item.EnTitle;
+                            questionsbank.CN_Title = item.CnTitle;
                             if (!string.IsNullOrEmpty(item.WordTypeID))
                             {
                                 questionsbank.word_type = item.WordTypeID;

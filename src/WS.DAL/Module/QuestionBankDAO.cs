@@ -15,13 +15,13 @@ namespace WS.DAL.Module
         }
 
         /// <summary>
-        /// 题干字典(Q001版本、Q002场景、Q003词类…): 表0为顶级项, 表1为全部项(TID, ParentID, Key, Value)
+        /// 题干字典(Q001版本、Q002场景、Q003词类…): 表0、表1均为全部项(TID, ParentID, Key, Value)
         /// </summary>
         /// <param name="code">字典编码</param>
         public DataSet GetQsCommonType(string code)
         {
             string select = "select TID, ParentID, `Key`, `Value` from MS69_QsCommonType where TypeCode=@code and IsDelete=0";
-            return ExecuteDataSet(select + " and ifnull(ParentID,'')='' order by sort; " + select + " order by sort", new { code });
+            return ExecuteDataSet(select + " order by sort; " + select + " order by sort", new { code });
         }
 
         /// <summary>
