@@ -93,24 +93,27 @@ namespace DALMERO.BLL.Tests
             + "</Columns></Table>";
 
         [Fact]
-        public void DownExcelFiles_leaves_out_unticked_columns_formats_dates_and_merges()
+        public void DownExcelFiles_leaves_out_unticked_columns_formats_dates_merges_and_links()
         {
-            var dt = Table("Name,Class,Birthday,Memo",
-                new object[] { "甲", "一班", "2026-12-10 08:30:00", "x" },
-                new object[] { "乙", "一班", "2026-01-02", "y" },
-                new object[] { "丙", "二班", "", "z" });
+            var dt = Table("TID,Name,Class,Birthday,Memo,_Hyperlink",
+                new object[] { "1", "甲", "一班", "2026-12-10 08:30:00", "x", "看照片" },
+                new object[] { "2", "乙", "一班", "2026-01-02", "y", "看照片" },
+                new object[] { "3", "丙", "二班", "", "z", "看照片" },
+                new object[] { "4", "丁", "二班", "", "w", "看照片" });
             var items = new ListItemCollection { new ListItem("备注", "Memo") { Selected = false } };
 
-            new ExcelExport(Db.NewUser()).DownExcelFiles("students.xls", dt, Xml, items);
+            new ExcelExport(Db.NewUser()).DownExcelFiles("students.xls", dt, Xml, items, true);
 
             using (var fs = File.OpenRead(@"E:\students.xlsx"))
             {
                 ISheet sheet = new XSSFWorkbook(fs).GetSheetAt(0);
-                Assert.Equal(new[] { "姓名", "班级", "生日" }, sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
+                Assert.Equal(new[] { "姓名", "班级", "生日", "照片" }, sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
                 Assert.Equal("2026-12-10", sheet.GetRow(1).GetCell(2).StringCellValue);
                 Assert.Equal("", sheet.GetRow(3).GetCell(2).StringCellValue);
-                Assert.Equal(1, sheet.NumMergedRegions);
+                Assert.Equal(2, sheet.NumMergedRegions);
                 Assert.Equal("1:2,1:1", Region(sheet, 0));
+                Assert.Equal("3:4,1:1", Region(sheet, 1));
+                Assert.Equal("PhotoDir/4", sheet.GetRow(4).GetCell(3).Hyperlink.Address);
             }
         }
 
@@ -121,8 +124,8 @@ namespace DALMERO.BLL.Tests
             File.WriteAllText("TestFiles/a1.jpg", "photo a1");
             File.WriteAllText("TestFiles/a2.png", "photo a2");
             File.WriteAllText("TestFiles/b1.jpg", "photo b1");
-            var dt = Table("Name,_Hyperlink,PhotoList",
-                new object[] { "甲", "看照片", "a1.jpg,a2.png" }, new object[] { "乙", "看照片", "b1.jpg" });
+            var dt = Table("TID,Name,_Hyperlink,PhotoList",
+                new object[] { "1", "甲", "看照片", "a1.jpg,a2.png" }, new object[] { "2", "乙", "看照片", "b1.jpg" });
             string xml = Xml.Replace("<Column Name='Class'", "<Column Name='X'");
 
             new ExcelExport(Db.NewUser()).DownPhotoFiles(dt, xml, null, "T1");

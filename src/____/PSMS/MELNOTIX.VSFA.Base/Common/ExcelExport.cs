@@ -390,6 +390,13 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     cell.CellStyle = cellStyle;
                 }
             }
+            for (int j = 0; j < columnA.Count; j++)
+            {
+                if (firstRow[j] != 0)
+                {
+                    sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(firstRow[j], dt.Rows.Count, j, j));
+                }
+            }
 
             for (int i = 1; i <= dt.Rows.Count; i++)
             {
@@ -403,12 +410,12 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                         {
                             NPOI.XSSF.UserModel.XSSFHyperlink link = new NPOI.XSSF.UserModel.XSSFHyperlink(NPOI.SS.UserModel.HyperlinkType.Url);
                             link.Address = "PhotoDir/" + i;
-                            sheet.GetRow(i).GetCell(k).Hyperlink = link;
+                            sheet.GetRow(i).GetCell(j).Hyperlink = link;
                             NPOI.SS.UserModel.IFont hlink_font = workbook.CreateFont();
                             hlink_font.Color = NPOI.HSSF.Util.HSSFColor.Blue.Index;
                             NPOI.SS.UserModel.ICellStyle hlink_style = workbook.CreateCellStyle();
                             hlink_style.SetFont(hlink_font);
-                            sheet.GetRow(i).GetCell(k).CellStyle = hlink_style;
+                            sheet.GetRow(i).GetCell(j).CellStyle = hlink_style;
                         }
                     }
 
