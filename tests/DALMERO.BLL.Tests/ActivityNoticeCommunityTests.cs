@@ -172,6 +172,7 @@ namespace DALMERO.BLL.Tests
             var water = bll.GetCostDetailList("2024-05", 2, 1, 3, " t.Amount desc");
             Assert.Equal("d2 水电", Col(water.Tables[0]) + " " + Col(water.Tables[0], "TypeName"));
             Assert.Equal(2L, water.Tables[1].Rows[0][0]);
+            Assert.Equal(2L, new WS.DAL.Module.CostDAO(user).GetCostDetailList("2024-05", 0, 10, "t.CostType=3", "").Tables[1].Rows[0][0]);
         }
 
         [Fact]

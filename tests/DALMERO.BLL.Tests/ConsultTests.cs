@@ -76,7 +76,8 @@ namespace DALMERO.BLL.Tests
             Assert.Equal("c1,c2,c3", sale("P", "", ""));
             Assert.Equal("c1", sale("S1", "", ""));
             Assert.Equal("c1,c3", sale("M", "", ""));
-            Assert.Equal("c1,c2,c3", sale("M", "", "-1"));
+            Db.Exec("update MS46_SaleConsult set LastFollowType=1 where TID=@p0", Id("c1"));
+            Assert.Equal("c1", sale("M", "", "-1"));
             Assert.Equal("c2", sale("P", "张二", ""));
             var market = As("K").GetConsultListForMarket("", "2026-03-03", "2026-03-31", 0, 10, "ms46.StudentName");
             Assert.Equal("c2", Column(market, "ConsultID"));
@@ -147,11 +148,13 @@ namespace DALMERO.BLL.Tests
             int count;
 
             string bad = QuestionBankImportTests.Excel(true, QuestionBankImportTests.Sheet("咨询", header,
-                "赵六,男,6,赵父,13800000002,,,地推,,来电,英语,高,,", "钱七,女,x,钱母,13900000009,,,电视,,,英语，数学，语文，美术,,,"));
+                "赵六,男,6,赵父,13800000002,,,地推,,来电,英语,高,,", "钱七,女,x,钱母,13900000009,,,电视,,,英语，数学，语文，美术,,,", "钱八,女,,钱母,13900000009,,,,,,,,,"));
             Assert.False(new ConsultETCL(user).Process(bad, out results, out count));
-            Assert.Equal(new[] { "[手机号]已经存在.", "[岁数/年龄]必须是数字(可带1位小数).", "系统中[渠道来源]无法找到值为[电视]的信息.", "[咨询课程]包含的信息必须小于等于3个。" },
+            Assert.Equal(new[] { "[手机号]已经存在.", "[岁数/年龄]必须是数字(可带1位小数).", "系统中[渠道来源]无法找到值为[电视]的信息.", "[咨询课程]包含的信息必须小于等于3个。", "[手机号]已经存在." },
                 results.Select(r => r.Message));
             Assert.Equal(0, count);
+            Assert.False(new ConsultETCL(user).Process(QuestionBankImportTests.Excel(true, QuestionBankImportTests.Sheet("咨询", header + ",阶段")), out results, out count));
+            Assert.Equal("工作表[咨询]的列[阶段]重复.", results.Single().Message);
 
             string good = QuestionBankImportTests.Excel(true, QuestionBankImportTests.Sheet("咨询", header,
                 "赵六,男,6.5,赵父,13900000001,,阳光小区,地推,老周,来电,英语，数学,高,想学英语,初访"));

@@ -114,6 +114,8 @@ namespace DALMERO.BLL.Tests
                 Assert.Equal("1:2,1:1", Region(sheet, 0));
                 Assert.Equal("3:4,1:1", Region(sheet, 1));
                 Assert.Equal("PhotoDir/4", sheet.GetRow(4).GetCell(3).Hyperlink.Address);
+                Assert.Equal(HorizontalAlignment.General, sheet.GetRow(1).GetCell(0).CellStyle.Alignment);
+                Assert.Equal(HorizontalAlignment.Center, sheet.GetRow(1).GetCell(1).CellStyle.Alignment);
             }
         }
 
@@ -140,12 +142,18 @@ namespace DALMERO.BLL.Tests
                 Assert.Equal("PhotoDir/2", sheet.GetRow(2).GetCell(1).Hyperlink.Address);
                 Assert.Equal("photo b1", new StreamReader(zip.GetInputStream(zip.GetEntry("PhotoDir/2/0.jpg"))).ReadToEnd());
             }
+
+            dt.Rows.RemoveAt(1);
+            new ExcelExport(Db.NewUser()).DownPhotoFiles(dt, xml, null, "T2");
+            using (var zip = new ZipFile("E:/PhotoDown/ExcelAndPhotoT2.zip"))
+                Assert.Equal("PhotoDir/1/0.jpg,PhotoDir/1/1.png,QuoteReport.xlsx", string.Join(",", zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n)));
         }
 
         public class Pupil
         {
             public string Name { get; set; }
             public int Age { get; set; }
+            public int? Grade { get; set; }
         }
 
         [Fact]
@@ -154,21 +162,25 @@ namespace DALMERO.BLL.Tests
             var dt = new DataTable();
             dt.Columns.Add("Name", typeof(string));
             dt.Columns.Add("Age", typeof(int));
-            dt.Rows.Add("甲", 7);
-            dt.Rows.Add("乙", 8);
+            dt.Columns.Add("Grade", typeof(int));
+            dt.Rows.Add("甲", 7, 1);
+            dt.Rows.Add("乙", 8, 2);
+            dt.Rows.Add(DBNull.Value, DBNull.Value, DBNull.Value);
             var ds = new DataSet();
             ds.Tables.Add(dt);
             var convert = new ModelConvert<Pupil>();
 
             var list = convert.FillModel(ds);
-            Assert.Equal("甲7,乙8", string.Join(",", list.Select(p => p.Name + p.Age)));
+            Assert.Equal("甲7,乙8,0", string.Join(",", list.Select(p => p.Name + p.Age)));
             Assert.Equal("乙", convert.FillModel(dt.Rows[1]).Name);
+            Assert.Null(convert.FillModel(dt.Rows[2]).Grade);
             Assert.Null(convert.FillModel(ds, 1));
             Assert.Null(convert.FillModel(new DataTable()));
 
             var back = convert.FillDataSet(list).Tables[0];
             Assert.Equal("Pupil", back.TableName);
             Assert.Equal(8, back.Rows[1]["Age"]);
+            Assert.Equal(DBNull.Value, back.Rows[2]["Name"]);
             Assert.Null(convert.FillDataTable(new List<Pupil>()));
         }
     }

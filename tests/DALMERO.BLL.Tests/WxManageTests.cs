@@ -40,7 +40,8 @@ namespace DALMERO.BLL.Tests
             Db.Exec("insert into MS01_Client (TID, MicCode) values (@p0, 'C9')", school);
             Db.Exec("insert into MS10_WeChart_Person (TID, UserName, Password, WeImgUrl, AccType, SchoolID, PhoneNo) values (@p0, @p1, 'abc', 'h.png', 'teacher', @p2, '139')", acc, wx, school);
             Db.Exec("insert into MS03_ContactPerson (TID, ClientID, UserName, RealName, Password, Pic_Url, Telephone) values (@p1, @p0, @p1, '王老师', 'pw', '../t.png', '138')", school, tea);
-            Db.Exec("insert into MS15_Student (TID, ClientID, UserName, StudentName, Password, Photo_Url) values (@p1, @p0, @p1, '小明', 'sp', '../s.png')", school, stu);
+            Db.Exec("insert into MS15_Student (TID, ClientID, UserName, StudentName, Password, Photo_Url) values (@p1, @p0, @p1, '小明', 'sp', '')", school, stu);
+            Db.Exec("insert into MS03_ContactPerson (TID, ClientID, UserName, Password, Pic_Url) values (@p1, @p0, @p1, 'pw', '')", school, "e" + id);
             int has;
 
             var obj = Login(wx, "ABC", openid, out has);
@@ -55,8 +56,10 @@ namespace DALMERO.BLL.Tests
 
             Login(stu, "sp", openid, out has);
             Assert.Equal(1, has);
-            Assert.Equal("student|" + school + "|" + stu + "|小明|" + files + "/s.png",
+            Assert.Equal("student|" + school + "|" + stu + "|小明|" + files + "/StudentUpLoadImages/defaltPhoto.png",
                 Row("select * from MS10_WeChart_Person where UserName=@p0", stu, "AccType", "SchoolID", "OrgPersonID", "OrgPersonName", "WeImgUrl"));
+
+            Assert.Equal(files + "/StudentUpLoadImages/defaltPhoto.png", P(Login("e" + id, "pw", openid, out has), "WeImgUrl"));
 
             Login(wx, "bad", openid, out has);
             Assert.Equal(0, has);
@@ -72,8 +75,10 @@ namespace DALMERO.BLL.Tests
             var obj = new WxManageBLL(new WSUserInfo()).WxOpenIDLogin(openid, "", "", "", ref has);
             Assert.Equal(1, has);
             string person = P(obj, "TID");
-            Assert.Equal("wx|student|C0064|111111|骄傲的橙子|https://www.school-files.example/MicSchoolFiles/StudentUpLoadImages/defaltPhoto.png|" + DefaultSchool + "|" + DefaultSchool + "|" + person,
-                Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "Remark", "AccType", "MicCode", "Password", "WeName", "WeImgUrl", "SchoolID", "ClientID", "OrgPersonID"));
+            Assert.Equal("wx|student|C0064|骄傲的橙子|https://www.school-files.example/MicSchoolFiles/StudentUpLoadImages/defaltPhoto.png|" + DefaultSchool + "|" + DefaultSchool + "|" + person,
+                Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "Remark", "AccType", "MicCode", "WeName", "WeImgUrl", "SchoolID", "ClientID", "OrgPersonID"));
+            Login(P(obj, "userName"), "111111", openid, out has);
+            Assert.Equal(0, has);
             Assert.Equal(openid + "|" + DefaultSchool, Row("select * from MS15_Student where TID=@p0", person, "OpenID", "ClientID"));
 
             Db.Exec("insert into MS10_WeChart_Person (TID, OpenID, OrgPersonID, AccType) values (@p0, @p1, 'other', 'teacher')", "!" + Guid.NewGuid().ToString("N"), openid);
@@ -88,8 +93,11 @@ namespace DALMERO.BLL.Tests
         {
             string openid = Guid.NewGuid().ToString();
             var obj = new WxManageBLL(Db.NewUser()).LoginByOpenID(openid, "Tom", "t.png");
-            Assert.Equal(P(obj, "PersonID") + "|open|C0064|123456|Tom|t.png|" + DefaultSchool,
-                Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "TID", "AccType", "MicCode", "Password", "WeName", "WeImgUrl", "SchoolID"));
+            Assert.Equal(P(obj, "PersonID") + "|open|C0064|Tom|t.png|" + DefaultSchool,
+                Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "TID", "AccType", "MicCode", "WeName", "WeImgUrl", "SchoolID"));
+            int has;
+            Login(Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "UserName"), "123456", openid, out has);
+            Assert.Equal(0, has);
 
             var again = new WxManageBLL(Db.NewUser()).LoginByOpenID(openid, "", "");
             Assert.Equal(P(obj, "PersonID", "OpenID", "WeName", "WeImgUrl"), P(again, "PersonID", "OpenID", "WeName", "WeImgUrl"));

@@ -50,7 +50,7 @@ namespace WS.DAL.Module
         {
             string where = " from TS90_01_CostDetail t left join MS90_CostType ct on ct.TypeNo=t.CostType and ct.ClientID=t.ClientID and ct.IsDelete=0"
                 + " where t.ClientID=@SchoolID and t.IsDelete=0 and date_format(t.CostDate, '%Y-%m')=@LabelDate"
-                + (string.IsNullOrEmpty(strWhere) ? "" : " and" + strWhere);
+                + (string.IsNullOrEmpty(strWhere) ? "" : " and " + strWhere);
             return ExecuteDataSet("select t.TID, t.CostType, ct.TypeName, t.Amount, t.CostDate, t.Remark" + where
                 + " order by " + (string.IsNullOrEmpty(OrderBy) ? "t.CostDate desc" : OrderBy) + " limit @start, @rows; select count(1)" + where,
                 new { LabelDate, start = MinNum, rows = MaxNum - MinNum });

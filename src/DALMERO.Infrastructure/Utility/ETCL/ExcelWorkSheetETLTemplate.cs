@@ -67,10 +67,11 @@ namespace DALMERO.Infrastructure.Utility.ETCL
             {
                 ISheet sheet = workbook.GetSheetAt(i);
                 CurrentWorkSheet = new ExcelWorkSheet { Name = sheet.SheetName };
-                DataTable table = ReadSheet(sheet);
+                DataTable table;
                 IExcelETLDataItem[] items;
                 try
                 {
+                    table = ReadSheet(sheet);
                     items = Transfer(table);
                 }
                 catch (MissingColumnException ex)
@@ -107,6 +108,10 @@ namespace DALMERO.Infrastructure.Utility.ETCL
             List<int> cells = new List<int>();
             foreach (ICell cell in header.Cells.Where(c => formatter.FormatCellValue(c).Trim() != ""))
             {
+                if (table.Columns.Contains(formatter.FormatCellValue(cell).Trim()))
+                {
+                    throw new MissingColumnException(string.Format("工作表[{0}]的列[{1}]重复.", pSheet.SheetName, formatter.FormatCellValue(cell).Trim()));
+                }
                 table.Columns.Add(formatter.FormatCellValue(cell).Trim());
                 cells.Add(cell.ColumnIndex);
             }
@@ -164,7 +169,7 @@ namespace DALMERO.Infrastructure.Utility.ETCL
     }
 
     /// <summary>
-    /// 工作表缺少必须存在的列
+    /// 工作表缺少必须存在的列(或列标题重复)
     /// </summary>
     public class MissingColumnException : Exception
     {

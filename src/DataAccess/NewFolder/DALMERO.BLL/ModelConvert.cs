@@ -13,7 +13,7 @@ namespace DALMERO.BLL
          /// </summary>
          public List<T> FillModel(DataSet ds)
          {
-             if (ds == null || ds.Tables[0] == null || ds.Tables[0].Rows.Count == 0)
+             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
              {
                  return null;
              }
@@ -52,7 +52,7 @@ namespace DALMERO.BLL
                  foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
                  {
 
-                     model.GetType().GetProperty(propertyInfo.Name).SetValue(model, dr[propertyInfo.Name], null);
+                     model.GetType().GetProperty(propertyInfo.Name).SetValue(model, dr[propertyInfo.Name] == DBNull.Value ? null : dr[propertyInfo.Name], null);
                  }
                  modelList.Add(model);
              }
@@ -74,7 +74,7 @@ namespace DALMERO.BLL
              foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
              {
 
-                 model.GetType().GetProperty(propertyInfo.Name).SetValue(model, dr[propertyInfo.Name], null);
+                 model.GetType().GetProperty(propertyInfo.Name).SetValue(model, dr[propertyInfo.Name] == DBNull.Value ? null : dr[propertyInfo.Name], null);
              }
              return model;
          }
@@ -113,7 +113,7 @@ namespace DALMERO.BLL
                  DataRow dataRow = dt.NewRow();
                  foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
                  {
-                     dataRow[propertyInfo.Name] = propertyInfo.GetValue(model, null);
+                     dataRow[propertyInfo.Name] = propertyInfo.GetValue(model, null) ?? DBNull.Value;
                  }
                  dt.Rows.Add(dataRow);
              }
@@ -128,7 +128,7 @@ namespace DALMERO.BLL
              DataTable dataTable = new DataTable(typeof(T).Name);
              foreach (PropertyInfo propertyInfo in typeof(T).GetProperties())
              {
-                 dataTable.Columns.Add(new DataColumn(propertyInfo.Name, propertyInfo.PropertyType));
+                 dataTable.Columns.Add(new DataColumn(propertyInfo.Name, Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType));
              }
              return dataTable;
          }

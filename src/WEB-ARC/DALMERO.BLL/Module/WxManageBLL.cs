@@ -41,6 +41,7 @@ namespace DALMERO.BLL.Module
                             if (dt.Rows[0]["OpenID"].ToString() == "")
                             {
                                 new WxManageDAO(this.CurrentUserInfo).SyncOpenID(dt.Rows[0]["TID"].ToString(), openid, null);
+                                dt.Rows[0]["OpenID"] = openid;
                             }
                             obj = new { OpenID =dt.Rows[0]["OpenID"].ToString(), userName = dt.Rows[0]["UserName"].ToString(), TID = dt.Rows[0]["TID"].ToString(), WeName = dt.Rows[0]["WeName"].ToString(), WeImgUrl = dt.Rows[0]["HeadImgUrl"].ToString(), MicCode = MicCode, AccType = dt.Rows[0]["AccType"].ToString(), SchoolID = dt.Rows[0]["SchoolID"].ToString(), PhoneNo = dt.Rows[0]["PhoneNo"].ToString() };
                         }
@@ -71,6 +72,7 @@ namespace DALMERO.BLL.Module
                             adddo.OrgPersonName = teadt.Rows[0]["RealName"].ToString();
                             adddo.Password = teadt.Rows[0]["Password"].ToString();
                             string url = teadt.Rows[0]["Pic_Url"].ToString();
+                            if (url.Length < 2) url = "../StudentUpLoadImages/defaltPhoto.png";
                             adddo.WeImgUrl = "https://www.school-files.example/MicSchoolFiles" + url.Substring(2, url.Length - 2);
                             adddo.WeName = teadt.Rows[0]["RealName"].ToString();
                             adddo.PhoneNo = teadt.Rows[0]["Telephone"].ToString();
@@ -86,6 +88,7 @@ namespace DALMERO.BLL.Module
                             adddo.OrgPersonName = stuDt.Rows[0]["StudentName"].ToString();
                             adddo.Password = stuDt.Rows[0]["Password"].ToString();
                             string url = stuDt.Rows[0]["Photo_Url"].ToString();
+                            if (url.Length < 2) url = "../StudentUpLoadImages/defaltPhoto.png";
                             adddo.WeImgUrl = "https://www.school-files.example/MicSchoolFiles" + url.Substring(2, url.Length - 2);
                             adddo.WeName = stuDt.Rows[0]["StudentName"].ToString();
                             adddo.PhoneNo = stuDt.Rows[0]["Username"].ToString();
@@ -164,7 +167,7 @@ namespace DALMERO.BLL.Module
                         dojs.TID = Guid.NewGuid();
                         dojs.OpenID = openid;
                         dojs.Remark = "wx";
-                        string allstr = DateTime.Now.ToString("yyyyMMddhhmmssfff").ToString();
+                        string allstr = DateTime.Now.ToString("yyyyMMddHHmmssfff").ToString();
                         dojs.UserName = allstr.Substring(2, allstr.Length - 2);
                         if (WeImgUrl =="")
                         {
@@ -182,7 +185,10 @@ namespace DALMERO.BLL.Module
                         dojs.MicCode = MicCode == "" ? "C0064" : MicCode;
                         dojs.OrgPersonID = Guid.NewGuid().ToString();
                         dojs.OrgPersonName = "";
-                        dojs.Password = "111111";
+                        //随机密码: 此账户以OpenID登录
+                        byte[] secret = new byte[16];
+                        using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) rng.GetBytes(secret);
+                        dojs.Password = BitConverter.ToString(secret).Replace("-", "");
                         IsHasAcc = 1;
                         this.CurrentUserInfo.SchoolID = dojs.SchoolID;
                         this.CurrentUserInfo.PersonID = dojs.OrgPersonID;
@@ -229,7 +235,7 @@ namespace DALMERO.BLL.Module
                         MS10_WeChart_PersonInfo dojs = new MS10_WeChart_PersonInfo();
 
                         dojs.TID = Guid.NewGuid();
-                        string allstr = DateTime.Now.ToString("yyyyMMddhhmmssfff");
+                        string allstr = DateTime.Now.ToString("yyyyMMddHHmmssfff");
                         allstr = allstr.Substring(2, allstr.Length - 2);
                         dojs.UserName = allstr;
                         dojs.OpenID = openid;
@@ -238,7 +244,10 @@ namespace DALMERO.BLL.Module
                         dojs.SchoolID = "a7c2e178-fb18-40c8-9e16-e118a6a796bf";
                         dojs.AccType = "open";
                         dojs.MicCode = "C0064";
-                        dojs.Password = "123456";
+                        //随机密码: 此账户以OpenID登录
+                        byte[] secret = new byte[16];
+                        using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) rng.GetBytes(secret);
+                        dojs.Password = BitConverter.ToString(secret).Replace("-", "");
                         new MS10_WeChart_PersonDAO(this.CurrentUserInfo).Create(dojs, transaction);
                         obj = new { PersonID = dojs.TID.ToString(), OpenID = dojs.OpenID, WeName = WeName, WeImgUrl = WeImgUrl };
                     }
@@ -345,7 +354,7 @@ namespace DALMERO.BLL.Module
                     if (fi.Length > 1024 * size)
                     {
                         flag = flag - 10;
-                        CompressImage(sFile, dFile, flag, size, false);
+                        return flag > 0 && CompressImage(sFile, dFile, flag, size, false);
                     }
                 }
                 else

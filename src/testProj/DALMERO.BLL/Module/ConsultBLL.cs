@@ -172,7 +172,7 @@ namespace DALMERO.BLL.Module
                         else if (FollowType == "-1")//查询免回访
                         {
                             SqlWhere += " and (ms46.LastFollowType='1'";//自己的免回访
-                            SqlWhere += " or ms46.FollowPersonID in (";
+                            SqlWhere += " and ms46.FollowPersonID in (";
                             SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
                             SqlWhere += "  union all";
                             SqlWhere += "  select ts42.PersonID";

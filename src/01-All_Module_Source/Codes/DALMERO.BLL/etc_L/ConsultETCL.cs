@@ -159,7 +159,7 @@ namespace DALMERO.BLL.ETCL
                     }
                     else
                     {
-                        if (new ConsultManageDAO(userInfo).GetPhoneNoForCheck(currentDataItem.PhoneNo).Tables[0].Rows.Count > 0)
+                        if (new ConsultManageDAO(userInfo).GetPhoneNoForCheck(currentDataItem.PhoneNo).Tables[0].Rows.Count > 0 || ConsultDataItems.Take(i).Any(p => p.PhoneNo == currentDataItem.PhoneNo))
                         {
                             boIsPassCheck = false;
                             CheckResult chkRet = new CheckResult();

@@ -34,6 +34,7 @@ namespace DALMERO.BLL.Module
         }
 
         public APIException(object errorCode, object message)
+            : base(Convert.ToString(message))
         {
             this.errorCode = errorCode;
             this.message = message;

@@ -117,7 +117,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                             columnA.Add(i);
                             if (cell.StringCellValue == "")
                             {
-                                cell.SetCellValue(dt.Columns[m].ColumnName);
+                                cell.SetCellValue(dt.Columns[i].ColumnName);
                             }
                             cell.CellStyle = cellStyleTitile;
                             m += 1;
@@ -134,6 +134,13 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     cellStyle.BorderRight =
                     cellStyle.BorderBottom =
                     NPOI.SS.UserModel.BorderStyle.Thin;
+                //各列的样式(数值格式、合并居中只用于该列)
+                NPOI.SS.UserModel.ICellStyle[] columnStyle = new NPOI.SS.UserModel.ICellStyle[columnA.Count];
+                for (int j1 = 0; j1 < columnA.Count; j1++)
+                {
+                    columnStyle[j1] = workbook.CreateCellStyle();
+                    columnStyle[j1].CloneStyleFrom(cellStyle);
+                }
 
                 int[] firstRow = new int[columnA.Count];//全て０　代表
                 for (int i = 0; i < ((q == rowCount / 65524) ? (rowCount - (q * 65524)) : 65524); i++)
@@ -151,7 +158,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                                 switch (treeData[j1].CellType.Split('.')[0])
                                 {
                                     case "0"://int型　
-                                        cellStyle.DataFormat = NPOI.HSSF.UserModel.HSSFDataFormat.GetBuiltinFormat(treeData[j1].CellType);
+                                        columnStyle[j1].DataFormat = NPOI.HSSF.UserModel.HSSFDataFormat.GetBuiltinFormat(treeData[j1].CellType);
 
                                         if (treeData[j1].CellType == "0")
                                             cell.SetCellValue(Convert.ToInt32(dt.Rows[j][k]));
@@ -186,8 +193,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                         {
                             if (cell.StringCellValue == sheet.GetRow(i).Cells[j1].StringCellValue)
                             {
-                                cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
-                                cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+                                columnStyle[j1].Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                                columnStyle[j1].VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
                                 if (firstRow[j1] == 0)
                                 {
                                     firstRow[j1] = i;
@@ -202,9 +209,16 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                                 }
                             }
                         }
-                        cell.CellStyle = cellStyle;
+                        cell.CellStyle = columnStyle[j1];
                     }
                     j++;
+                }
+                for (int j1 = 0; j1 < columnA.Count; j1++)
+                {
+                    if (firstRow[j1] != 0)
+                    {
+                        sheet.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(firstRow[j1], (q == rowCount / 65524) ? (rowCount - (q * 65524)) : 65524, j1, j1));
+                    }
                 }
 
                 for (int i = 1; i <= ((q == rowCount / 65524) ? (rowCount - (q * 65524)) : 65524); i++)
@@ -219,12 +233,12 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                             {
                                 NPOI.HSSF.UserModel.HSSFHyperlink link = new NPOI.HSSF.UserModel.HSSFHyperlink(NPOI.SS.UserModel.HyperlinkType.Url);
                                 link.Address = @"PhotoDir\" + i;
-                                sheet.GetRow(i).GetCell(k).Hyperlink = link;
+                                sheet.GetRow(i).GetCell(j1).Hyperlink = link;
                                 NPOI.SS.UserModel.IFont hlink_font = workbook.CreateFont();
                                 hlink_font.Color = NPOI.HSSF.Util.HSSFColor.Blue.Index;
                                 NPOI.SS.UserModel.ICellStyle hlink_style = workbook.CreateCellStyle();
                                 hlink_style.SetFont(hlink_font);
-                                sheet.GetRow(i).GetCell(k).CellStyle = hlink_style;
+                                sheet.GetRow(i).GetCell(j1).CellStyle = hlink_style;
                             }
                         }
 
@@ -302,7 +316,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                         columnA.Add(i);
                         if (cell.StringCellValue == "")
                         {
-                            cell.SetCellValue(dt.Columns[m].ColumnName);
+                            cell.SetCellValue(dt.Columns[i].ColumnName);
                         }
                         cell.CellStyle = cellStyleTitile;
                         m += 1;
@@ -319,6 +333,13 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                 cellStyle.BorderRight =
                 cellStyle.BorderBottom =
                 NPOI.SS.UserModel.BorderStyle.Thin;
+            //各列的样式(数值格式、合并居中只用于该列)
+            NPOI.SS.UserModel.ICellStyle[] columnStyle = new NPOI.SS.UserModel.ICellStyle[columnA.Count];
+            for (int j = 0; j < columnA.Count; j++)
+            {
+                columnStyle[j] = workbook.CreateCellStyle();
+                columnStyle[j].CloneStyleFrom(cellStyle);
+            }
 
             int[] firstRow = new int[columnA.Count];//全て０　代表
             for (int i = 0; i < dt.Rows.Count; i++)
@@ -336,7 +357,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                             switch (treeData[j].CellType.Split('.')[0])
                             {
                                 case "0"://int型　
-                                    cellStyle.DataFormat = NPOI.HSSF.UserModel.HSSFDataFormat.GetBuiltinFormat(treeData[j].CellType);
+                                    columnStyle[j].DataFormat = NPOI.HSSF.UserModel.HSSFDataFormat.GetBuiltinFormat(treeData[j].CellType);
 
                                     if (treeData[j].CellType == "0")
                                         cell.SetCellValue(int.Parse(dt.Rows[i][k].ToString()));
@@ -371,8 +392,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     {
                         if (cell.StringCellValue == sheet.GetRow(i).Cells[j].StringCellValue)
                         {
-                            cellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
-                            cellStyle.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+                            columnStyle[j].Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                            columnStyle[j].VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
                             if (firstRow[j] == 0)
                             {
                                 firstRow[j] = i;
@@ -387,7 +408,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                             }
                         }
                     }
-                    cell.CellStyle = cellStyle;
+                    cell.CellStyle = columnStyle[j];
                 }
             }
             for (int j = 0; j < columnA.Count; j++)
@@ -444,9 +465,11 @@ namespace MELNOTIX.VSFA.Web.Base.Common
             string PhotoDirName = "PhotoDir";
             //路径
             string PhotoDirPath = "E:/";
+            //本次导出的文件夹(各次导出互不影响, 压缩后删除)
+            string PhotoWorkDir = PhotoDirPath + PhotoDirName + "/" + Guid.NewGuid().ToString("N");
             //文件夹创建文件夹
-            System.IO.Directory.CreateDirectory(PhotoDirPath + PhotoDirName);
-            System.IO.Directory.CreateDirectory(PhotoDirPath + PhotoDirName + "/" + PhotoDirName);
+            System.IO.Directory.CreateDirectory(PhotoWorkDir);
+            System.IO.Directory.CreateDirectory(PhotoWorkDir + "/" + PhotoDirName);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 //1复制图片
@@ -454,7 +477,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                 for (int j = 0; j < arrayPhoto.Length; j++)
                 {
                     string filepath = FileStorage.GetFilePath(this.CurrentUserInfo, arrayPhoto[j].ToString());
-                    string newPhotoFilePath = PhotoDirPath + PhotoDirName + "/" + PhotoDirName + "/" + (i + 1);
+                    string newPhotoFilePath = PhotoWorkDir + "/" + PhotoDirName + "/" + (i + 1);
                     //原路径文件夹下文件拷贝
                     if (!System.IO.Directory.Exists(newPhotoFilePath))
                     {
@@ -464,7 +487,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     {
                         System.IO.File.Copy
                           (filepath,
-                          newPhotoFilePath + "/" + j + "." + filepath.Split('.')[1]
+                          newPhotoFilePath + "/" + j + Path.GetExtension(filepath)
                           , true);
                     }
                     catch
@@ -472,8 +495,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                     }
                 }
             }
-            System.IO.File.WriteAllBytes(PhotoDirPath + PhotoDirName + "/" + "QuoteReport" + fileEx, WriteToStream().ToArray());
-            FileFolder.SetDirAttrNormal(PhotoDirPath + PhotoDirName);
+            System.IO.File.WriteAllBytes(PhotoWorkDir + "/" + "QuoteReport" + fileEx, WriteToStream().ToArray());
+            FileFolder.SetDirAttrNormal(PhotoWorkDir);
             //压缩下载
 
             //2文件夹创建文件夹
@@ -482,7 +505,8 @@ namespace MELNOTIX.VSFA.Web.Base.Common
                 System.IO.Directory.CreateDirectory(PhotoDirPath + "PhotoDown");
             }
 
-            FileFolder.CompressDirectory(PhotoDirPath + PhotoDirName, PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip", 9, 4);
+            FileFolder.CompressDirectory(PhotoWorkDir, PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip", 9, 4);
+            System.IO.Directory.Delete(PhotoWorkDir, true);
             FileInfo fileInfoNew = new FileInfo(PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip");
         }
         private void InitializeWorkbook()
@@ -507,6 +531,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
         public void DownExcelFiles(string name, DataTable dt, string tableXml, ListItemCollection chkDataTableItem, bool IsDownPhto = false)
         {
             InitializeWorkbook();
+            if (name == "") name = DateTime.Now.ToString("yyyyMMddHHmmss");
             if (ExportConfig == "02")
             {
                 GenerateData_07(name, dt, tableXml, chkDataTableItem, IsDownPhto);
