@@ -110,10 +110,10 @@ namespace DALMERO.BLL.ETCL
             WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
             
 
-            DataTable olvDataSourchDt = new ConsultBLL(userInfo).GetChannelList().Tables[0];
+            DataTable olvDtChannel = new ConsultBLL(userInfo).GetChannelList().Tables[0];
             DataTable olvDtType = new ConsultBLL(userInfo).GetConsultTypeList().Tables[0];
-            DataTable olvDtCource = new ConsultBLL(userInfo).GetCourseList().Tables[0];
-            DataTable olvDtStage = new ConsultBLL(userInfo).GetIntentionLevelList().Tables[0];
+            DataTable olvDtCourse = new ConsultBLL(userInfo).GetCourseList().Tables[0];
+            DataTable olvDtIntentionLevel = new ConsultBLL(userInfo).GetIntentionLevelList().Tables[0];
             DataTable olvDtFollowMan = new ConsultManageDAO(userInfo).GetFollowManList("","").Tables[0];
             DataTable olvDtFollowType = new ConsultBLL(userInfo).GetFollowStatusList().Tables[0];
 
@@ -185,7 +185,7 @@ namespace DALMERO.BLL.ETCL
 
                         if (!String.IsNullOrEmpty(currentDataItem.ChannelName))
                         {
-                            DataRow[] drChannel = olvDataSourchDt.Select(" ChannelName='" + currentDataItem.ChannelName.Replace("'", "''") + "'");
+                            DataRow[] drChannel = olvDtChannel.Select(" ChannelName='" + currentDataItem.ChannelName.Replace("'", "''") + "'");
                             if (drChannel.Length > 0)
                             {
                                 currentDataItem.ChannelID = drChannel[0]["ChannelID"].ToString();
@@ -221,10 +221,10 @@ namespace DALMERO.BLL.ETCL
                         }
                         if (!String.IsNullOrEmpty(currentDataItem.IntentionLevel))
                         {
-                            DataRow[] drConsultStage = olvDtStage.Select(" Value='" + currentDataItem.IntentionLevel.Replace("'", "''") + "'");
-                            if (drConsultStage.Length > 0)
+                            DataRow[] drIntentionLevel = olvDtIntentionLevel.Select(" Value='" + currentDataItem.IntentionLevel.Replace("'", "''") + "'");
+                            if (drIntentionLevel.Length > 0)
                             {
-                                currentDataItem.IntentionLevelID = drConsultStage[0]["Key"].ToString();
+                                currentDataItem.IntentionLevelID = drIntentionLevel[0]["Key"].ToString();
                             }
                             else
                             {
@@ -252,9 +252,9 @@ namespace DALMERO.BLL.ETCL
                             }
                             else
                             {
-                                foreach (String stuLevel in currentDataItem.CourseName.Split(','))
+                                foreach (String courseName in currentDataItem.CourseName.Split(','))
                                 {
-                                    DataRow[] drCourse = olvDtCource.Select(" CourseName='" + stuLevel.Replace("'", "''") + "'");
+                                    DataRow[] drCourse = olvDtCourse.Select(" CourseName='" + courseName.Replace("'", "''") + "'");
                                     if (drCourse.Length > 0)
                                     {
                                         currentDataItem.CourseID = currentDataItem.CourseID + drCourse[0]["CourseId"].ToString()+",";
@@ -266,7 +266,7 @@ namespace DALMERO.BLL.ETCL
                                         chkRet.CheckedDataItem = currentDataItem;
                                         chkRet.CheckType = CheckType.DataTypeCheck;
                                         chkRet.ServerityLevel = ServerityLevel.ErrorAndIgnoreOtherCheck;
-                                        chkRet.Message = String.Format("系统中[{0}]无法找到值为[{1}]的信息.", Mapping.GetTargetColumnNameBy("CourseName"), stuLevel);
+                                        chkRet.Message = String.Format("系统中[{0}]无法找到值为[{1}]的信息.", Mapping.GetTargetColumnNameBy("CourseName"), courseName);
                                         oCheckResults.Add(chkRet);
                                     }
                                 }
@@ -302,7 +302,6 @@ namespace DALMERO.BLL.ETCL
                 WSUserInfo userInfo = base.CurrentUserInfo as WSUserInfo;
 
                 //源转换
-                IEnumerable<ConsultETCLDataItem> sourceItems = ConvertTo<ConsultETCLDataItem>(pItems);
 
                 
 

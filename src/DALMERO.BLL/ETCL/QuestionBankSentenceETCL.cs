@@ -40,38 +40,38 @@ namespace DALMERO.BLL.ETCL
 
         protected override Infrastructure.Utility.ETCL.IExcelETLDataItem[] Transfer(System.Data.DataTable pSourceDataTable)
         {
-            List<IExcelETLDataItem> classes = new List<IExcelETLDataItem>();
+            List<IExcelETLDataItem> dataItems = new List<IExcelETLDataItem>();
             if (pSourceDataTable != null && pSourceDataTable.Rows.Count > 0)
             {
                 EnsureDataTableStructureIsValidate(pSourceDataTable, Mapping.GetMustExistsTargetColumnNames());
                 WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
-                TrimTransferor trimTranstor = new TrimTransferor();
+                TrimTransferor trimTransferor = new TrimTransferor();
                 for (int i = 0; i < pSourceDataTable.Rows.Count; i++)
                 {
                     DataRow row = pSourceDataTable.Rows[i];
-                    QsBankETCLDataItem QsBankETCLDataItem = new QsBankETCLDataItem();
+                    QsBankETCLDataItem dataItem = new QsBankETCLDataItem();
 
                     //试题题型
-                    QsBankETCLDataItem.QsMode = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("QsMode"), trimTranstor);
+                    dataItem.QsMode = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("QsMode"), trimTransferor);
                     //英文文本                    
-                    QsBankETCLDataItem.EnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EnTitle"), trimTranstor);
+                    dataItem.EnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EnTitle"), trimTransferor);
                     //中文文本
-                    QsBankETCLDataItem.CnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("CnTitle"), trimTranstor);
+                    dataItem.CnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("CnTitle"), trimTransferor);
                     //时态
-                    QsBankETCLDataItem.TenseType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("TenseType"), trimTranstor);
+                    dataItem.TenseType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("TenseType"), trimTransferor);
                     //语态
-                    QsBankETCLDataItem.VoiceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("VoiceType"), trimTranstor);
+                    dataItem.VoiceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("VoiceType"), trimTransferor);
                     //句式
-                    QsBankETCLDataItem.SentenceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("SentenceType"), trimTranstor);
+                    dataItem.SentenceType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("SentenceType"), trimTransferor);
                     //版本
-                    QsBankETCLDataItem.EditionType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EditionType"), trimTranstor);
+                    dataItem.EditionType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EditionType"), trimTransferor);
                      
-                    QsBankETCLDataItem.RowIndex = i + 1;
-                    QsBankETCLDataItem.SheetName = CurrentWorkSheet.Name;
-                    classes.Add(QsBankETCLDataItem);
+                    dataItem.RowIndex = i + 1;
+                    dataItem.SheetName = CurrentWorkSheet.Name;
+                    dataItems.Add(dataItem);
                 }
             }
-            return classes.ToArray();
+            return dataItems.ToArray();
         }
 
 
@@ -82,15 +82,15 @@ namespace DALMERO.BLL.ETCL
             //题干字典类
             QuestionBankDAO QBDao = new QuestionBankDAO(userInfo);
             //时态
-            DataTable dtp = QBDao.GetQsCommonType("Q007").Tables[0];
+            DataTable dtTense = QBDao.GetQsCommonType("Q007").Tables[0];
             //语态
-            DataTable dtc = QBDao.GetQsCommonType("Q008").Tables[0];
+            DataTable dtVoice = QBDao.GetQsCommonType("Q008").Tables[0];
             //句式
-            DataTable dts = QBDao.GetQsCommonType("Q006").Tables[0];
+            DataTable dtSentence = QBDao.GetQsCommonType("Q006").Tables[0];
             //版本
-            DataTable dtv = QBDao.GetQsCommonType("Q001").Tables[0];
+            DataTable dtEdition = QBDao.GetQsCommonType("Q001").Tables[0];
             //题型
-            DataTable dtq = QBDao.GetQuestionModeList().Tables[1];
+            DataTable dtQsMode = QBDao.GetQuestionModeList().Tables[1];
 
             bool isOk = true;
             List<CheckResult> lstCheckResult = new List<CheckResult>();
@@ -123,12 +123,12 @@ namespace DALMERO.BLL.ETCL
                     //时态
                     if (!string.IsNullOrEmpty(_CurrentItem.TenseType))
                     {
-                        DataRow[] dr = dtp.Select(" Value='" + _CurrentItem.TenseType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtTense.Select(" Value='" + _CurrentItem.TenseType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
                             {
-                                DataRow[] drp = dtp.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                DataRow[] drp = dtTense.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
                                 if (drp.Length > 0)
                                 {
                                     PID = drp[0]["Key"].ToString() + ",";
@@ -154,12 +154,12 @@ namespace DALMERO.BLL.ETCL
                     //语态
                     if (!string.IsNullOrEmpty(_CurrentItem.VoiceType))
                     {
-                        DataRow[] dr = dtc.Select(" Value='" + _CurrentItem.VoiceType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtVoice.Select(" Value='" + _CurrentItem.VoiceType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
                             {
-                                DataRow[] drp = dtc.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                DataRow[] drp = dtVoice.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
                                 if (drp.Length > 0)
                                 {
                                     PID = drp[0]["Key"].ToString() + ",";
@@ -186,12 +186,12 @@ namespace DALMERO.BLL.ETCL
                     //句式
                     if (!string.IsNullOrEmpty(_CurrentItem.SentenceType))
                     {
-                        DataRow[] dr = dts.Select(" Value='" + _CurrentItem.SentenceType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtSentence.Select(" Value='" + _CurrentItem.SentenceType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
                             {
-                                DataRow[] drp = dts.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                DataRow[] drp = dtSentence.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
                                 if (drp.Length > 0)
                                 {
                                     PID = drp[0]["Key"].ToString() + ",";
@@ -217,7 +217,7 @@ namespace DALMERO.BLL.ETCL
                     //版本
                     if (!string.IsNullOrEmpty(_CurrentItem.EditionType))
                     {
-                        DataRow[] dr = dtv.Select(" Value='" + _CurrentItem.EditionType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtEdition.Select(" Value='" + _CurrentItem.EditionType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             _CurrentItem.EditionTypeID = dr[0]["Key"].ToString();
@@ -239,7 +239,7 @@ namespace DALMERO.BLL.ETCL
                     //题型
                     if (!string.IsNullOrEmpty(_CurrentItem.QsMode))
                     {
-                        DataRow[] dr = dtq.Select(" ModeName='" + _CurrentItem.QsMode.Replace("'", "''") + "'");
+                        DataRow[] dr = dtQsMode.Select(" ModeName='" + _CurrentItem.QsMode.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             _CurrentItem.QsModeID = dr[0]["TID"].ToString();
@@ -273,11 +273,10 @@ namespace DALMERO.BLL.ETCL
             {
                 WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
                 //创建事务
-                TransactionHelper t = new TransactionHelper(userInfo);
-                QsBankETCLDataItem[] items = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
-                QsBankETCLDataItem[] newUnittestItems = null;
-                newUnittestItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
-                IDbTransaction transaction = t.CreateTransaction();
+                TransactionHelper transHelper = new TransactionHelper(userInfo);
+                QsBankETCLDataItem[] newItems = null;
+                newItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
+                IDbTransaction transaction = transHelper.CreateTransaction();
                 using (transaction.Connection)
                 {
                     try
@@ -286,37 +285,37 @@ namespace DALMERO.BLL.ETCL
                         //新增的数据
                         MS71_QuestionsBankInfo entity = new MS71_QuestionsBankInfo();
 
-                        for (int i = 0; i < newUnittestItems.Length; i++)
+                        for (int i = 0; i < newItems.Length; i++)
                         {
-                            QsBankETCLDataItem unittestETLDataItem = newUnittestItems[i];
+                            QsBankETCLDataItem newItem = newItems[i];
 
                             Guid tid = Guid.NewGuid();
 
                             entity = new MS71_QuestionsBankInfo();
                             entity.TID = tid ;
                             entity.ele_Mode = "题干";                                              
-                            entity.Qs_Mode = unittestETLDataItem.QsModeID;/*试题题型*/
+                            entity.Qs_Mode = newItem.QsModeID;/*试题题型*/
                             entity.IsShowAudio = 1;
                             entity.IsShowImg= 1;
                             entity.IsShowTitle = 1;
                             entity.IsEnabled = 0;
-                            entity.EN_Title = unittestETLDataItem.EnTitle;
-                            entity.CN_Title = unittestETLDataItem.CnTitle;
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.TenseTypeID))
+                            entity.EN_Title = newItem.EnTitle;
+                            entity.CN_Title = newItem.CnTitle;
+                            if (!string.IsNullOrEmpty(newItem.TenseTypeID))
                             {
-                                entity.tense_type = unittestETLDataItem.TenseTypeID;/*时态*/
+                                entity.tense_type = newItem.TenseTypeID;/*时态*/
                             }
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.VoiceTypeID))
+                            if (!string.IsNullOrEmpty(newItem.VoiceTypeID))
                             {
-                                entity.voice_type = unittestETLDataItem.VoiceTypeID;/*语态*/
+                                entity.voice_type = newItem.VoiceTypeID;/*语态*/
                             }
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.SentenceTypeID))
+                            if (!string.IsNullOrEmpty(newItem.SentenceTypeID))
                             {
-                                entity.sentence_type = unittestETLDataItem.SentenceTypeID;/*句式*/
+                                entity.sentence_type = newItem.SentenceTypeID;/*句式*/
                             }
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.EditionTypeID))
+                            if (!string.IsNullOrEmpty(newItem.EditionTypeID))
                             {
-                                entity.edition_type = unittestETLDataItem.EditionTypeID;/*版本*/
+                                entity.edition_type = newItem.EditionTypeID;/*版本*/
                             }
                             
                             
@@ -333,7 +332,7 @@ namespace DALMERO.BLL.ETCL
                         throw;
                     }
                 }
-                return newUnittestItems.Length ;
+                return newItems.Length ;
             }
             else
             {

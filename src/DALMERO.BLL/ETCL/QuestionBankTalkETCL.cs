@@ -39,36 +39,36 @@ namespace DALMERO.BLL.ETCL
 
         protected override Infrastructure.Utility.ETCL.IExcelETLDataItem[] Transfer(System.Data.DataTable pSourceDataTable)
         {
-            List<IExcelETLDataItem> classes = new List<IExcelETLDataItem>();
+            List<IExcelETLDataItem> dataItems = new List<IExcelETLDataItem>();
             if (pSourceDataTable != null && pSourceDataTable.Rows.Count > 0)
             {
                 EnsureDataTableStructureIsValidate(pSourceDataTable, Mapping.GetMustExistsTargetColumnNames());
                 WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
-                TrimTransferor trimTranstor = new TrimTransferor();
+                TrimTransferor trimTransferor = new TrimTransferor();
                 for (int i = 0; i < pSourceDataTable.Rows.Count; i++)
                 {
                     DataRow row = pSourceDataTable.Rows[i];
-                    QsBankETCLDataItem QsBankETCLDataItem = new QsBankETCLDataItem();
+                    QsBankETCLDataItem dataItem = new QsBankETCLDataItem();
 
                     //试题题型
-                    QsBankETCLDataItem.QsMode = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("QsMode"), trimTranstor);
+                    dataItem.QsMode = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("QsMode"), trimTransferor);
                     //英文文本                    
-                    QsBankETCLDataItem.EnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EnTitle"), trimTranstor);
+                    dataItem.EnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EnTitle"), trimTransferor);
                     //中文文本
-                    QsBankETCLDataItem.CnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("CnTitle"), trimTranstor);
+                    dataItem.CnTitle = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("CnTitle"), trimTransferor);
                     //主题
-                    QsBankETCLDataItem.ThemeType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("ThemeType"), trimTranstor);
+                    dataItem.ThemeType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("ThemeType"), trimTransferor);
                     //场景
-                    QsBankETCLDataItem.SceneType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("SceneType"), trimTranstor);
+                    dataItem.SceneType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("SceneType"), trimTransferor);
                     //版本
-                    QsBankETCLDataItem.EditionType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EditionType"), trimTranstor);
+                    dataItem.EditionType = Infrastructure.Utility.ETCL.Transform.ToString(row, Mapping.GetTargetColumnNameBy("EditionType"), trimTransferor);
                      
-                    QsBankETCLDataItem.RowIndex = i + 1;
-                    QsBankETCLDataItem.SheetName = CurrentWorkSheet.Name;
-                    classes.Add(QsBankETCLDataItem);
+                    dataItem.RowIndex = i + 1;
+                    dataItem.SheetName = CurrentWorkSheet.Name;
+                    dataItems.Add(dataItem);
                 }
             }
-            return classes.ToArray();
+            return dataItems.ToArray();
         }
 
 
@@ -79,13 +79,13 @@ namespace DALMERO.BLL.ETCL
             //题干字典类
             QuestionBankDAO QBDao = new QuestionBankDAO(userInfo);
             //主题
-            DataTable dtp = QBDao.GetQsCommonType("Q009").Tables[0];
+            DataTable dtTheme = QBDao.GetQsCommonType("Q009").Tables[0];
             //场景
-            DataTable dtc = QBDao.GetQsCommonType("Q002").Tables[0];
+            DataTable dtScene = QBDao.GetQsCommonType("Q002").Tables[0];
             //版本
-            DataTable dtv = QBDao.GetQsCommonType("Q001").Tables[0];
+            DataTable dtEdition = QBDao.GetQsCommonType("Q001").Tables[0];
             //题型
-            DataTable dtq = QBDao.GetQuestionModeList().Tables[1];
+            DataTable dtQsMode = QBDao.GetQuestionModeList().Tables[1];
 
             bool isOk = true;
             List<CheckResult> lstCheckResult = new List<CheckResult>();
@@ -118,12 +118,12 @@ namespace DALMERO.BLL.ETCL
                     //主题
                     if (!string.IsNullOrEmpty(_CurrentItem.ThemeType))
                     {
-                        DataRow[] dr = dtp.Select(" Value='" + _CurrentItem.ThemeType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtTheme.Select(" Value='" + _CurrentItem.ThemeType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
                             {
-                                DataRow[] drp = dtp.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                DataRow[] drp = dtTheme.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
                                 if (drp.Length > 0)
                                 {
                                     PID = drp[0]["Key"].ToString() + ",";
@@ -149,12 +149,12 @@ namespace DALMERO.BLL.ETCL
                     //场景
                     if (!string.IsNullOrEmpty(_CurrentItem.SceneType))
                     {
-                        DataRow[] dr = dtc.Select(" Value='" + _CurrentItem.SceneType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtScene.Select(" Value='" + _CurrentItem.SceneType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(dr[0]["ParentID"].ToString()))
                             {
-                                DataRow[] drp = dtc.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
+                                DataRow[] drp = dtScene.Select(" TID='" + dr[0]["ParentID"].ToString() + "'");
                                 if (drp.Length > 0)
                                 {
                                     PID = drp[0]["Key"].ToString() + ",";
@@ -180,7 +180,7 @@ namespace DALMERO.BLL.ETCL
                     //版本
                     if (!string.IsNullOrEmpty(_CurrentItem.EditionType))
                     {
-                        DataRow[] dr = dtv.Select(" Value='" + _CurrentItem.EditionType.Replace("'", "''") + "'");
+                        DataRow[] dr = dtEdition.Select(" Value='" + _CurrentItem.EditionType.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             _CurrentItem.EditionTypeID = dr[0]["Key"].ToString();
@@ -202,7 +202,7 @@ namespace DALMERO.BLL.ETCL
                     //题型
                     if (!string.IsNullOrEmpty(_CurrentItem.QsMode))
                     {
-                        DataRow[] dr = dtq.Select(" ModeName='" + _CurrentItem.QsMode.Replace("'", "''") + "'");
+                        DataRow[] dr = dtQsMode.Select(" ModeName='" + _CurrentItem.QsMode.Replace("'", "''") + "'");
                         if (dr.Length > 0)
                         {
                             _CurrentItem.QsModeID = dr[0]["TID"].ToString();
@@ -236,11 +236,10 @@ namespace DALMERO.BLL.ETCL
             {
                 WSUserInfo userInfo = CurrentUserInfo as WSUserInfo;
                 //创建事务
-                TransactionHelper t = new TransactionHelper(userInfo);
-                QsBankETCLDataItem[] items = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
-                QsBankETCLDataItem[] newUnittestItems = null;
-                newUnittestItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
-                IDbTransaction transaction = t.CreateTransaction();
+                TransactionHelper transHelper = new TransactionHelper(userInfo);
+                QsBankETCLDataItem[] newItems = null;
+                newItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
+                IDbTransaction transaction = transHelper.CreateTransaction();
                 using (transaction.Connection)
                 {
                     try
@@ -249,33 +248,33 @@ namespace DALMERO.BLL.ETCL
                         //新增的数据
                         MS71_QuestionsBankInfo entity = new MS71_QuestionsBankInfo();
 
-                        for (int i = 0; i < newUnittestItems.Length; i++)
+                        for (int i = 0; i < newItems.Length; i++)
                         {
-                            QsBankETCLDataItem unittestETLDataItem = newUnittestItems[i];
+                            QsBankETCLDataItem newItem = newItems[i];
 
                             Guid tid = Guid.NewGuid();
 
                             entity = new MS71_QuestionsBankInfo();
                             entity.TID = tid ;
                             entity.ele_Mode = "题干";                                              
-                            entity.Qs_Mode = unittestETLDataItem.QsModeID;/*试题题型*/
+                            entity.Qs_Mode = newItem.QsModeID;/*试题题型*/
                             entity.IsShowAudio = 1;
                             entity.IsShowImg= 1;
                             entity.IsShowTitle = 1;
                             entity.IsEnabled = 0;
-                            entity.EN_Title = unittestETLDataItem.EnTitle;
-                            entity.CN_Title = unittestETLDataItem.CnTitle;
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.ThemeTypeID))
+                            entity.EN_Title = newItem.EnTitle;
+                            entity.CN_Title = newItem.CnTitle;
+                            if (!string.IsNullOrEmpty(newItem.ThemeTypeID))
                             {
-                                entity.theme_type = unittestETLDataItem.ThemeTypeID;/*主题*/
+                                entity.theme_type = newItem.ThemeTypeID;/*主题*/
                             }
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.SceneTypeID))
+                            if (!string.IsNullOrEmpty(newItem.SceneTypeID))
                             {
-                                entity.scene_type = unittestETLDataItem.SceneTypeID;/*场景*/
+                                entity.scene_type = newItem.SceneTypeID;/*场景*/
                             }
-                            if (!string.IsNullOrEmpty(unittestETLDataItem.EditionTypeID))
+                            if (!string.IsNullOrEmpty(newItem.EditionTypeID))
                             {
-                                entity.edition_type = unittestETLDataItem.EditionTypeID;/*版本*/
+                                entity.edition_type = newItem.EditionTypeID;/*版本*/
                             }
                             ms71DAO.Create(entity, transaction);
                         }
@@ -290,7 +289,7 @@ namespace DALMERO.BLL.ETCL
                         throw;
                     }
                 }
-                return newUnittestItems.Length ;
+                return newItems.Length ;
             }
             else
             {

@@ -90,12 +90,12 @@ namespace DALMERO.BLL.ETCL
                     if (string.IsNullOrEmpty(item.QsMode))
                     {
                         _result = false;
-                        CheckResult _name = new CheckResult();
-                        _name.CheckedDataItem = item;
-                        _name.CheckType = CheckType.DataTypeCheck;
-                        _name.ServerityLevel = ServerityLevel.Error;
-                        _name.Message = String.Format("[{0}]不能为空.", this.Mapping.GetTargetColumnNameBy("QsMode"));
-                        _checkResult.Add(_name);
+                        CheckResult _chkRet = new CheckResult();
+                        _chkRet.CheckedDataItem = item;
+                        _chkRet.CheckType = CheckType.DataTypeCheck;
+                        _chkRet.ServerityLevel = ServerityLevel.Error;
+                        _chkRet.Message = String.Format("[{0}]不能为空.", this.Mapping.GetTargetColumnNameBy("QsMode"));
+                        _checkResult.Add(_chkRet);
                     }
 
                     string FatherTypeID = "";
@@ -119,12 +119,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("WordType"), item.WordType);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("WordType"), item.WordType);
+                            _checkResult.Add(_chkRet);
                         }
                     }
 
@@ -147,12 +147,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("NameType"), item.NameType);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("NameType"), item.NameType);
+                            _checkResult.Add(_chkRet);
                         }
                     }
 
@@ -177,12 +177,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("VowelType"), item.VowelType);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("VowelType"), item.VowelType);
+                            _checkResult.Add(_chkRet);
                         }
                     }
 
@@ -206,12 +206,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("ConsonantType"), item.ConsonantType);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("ConsonantType"), item.ConsonantType);
+                            _checkResult.Add(_chkRet);
                         }
                     }
 
@@ -237,12 +237,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("EditionType"), item.EditionType);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("EditionType"), item.EditionType);
+                            _checkResult.Add(_chkRet);
                         }
                     }
 
@@ -257,12 +257,12 @@ namespace DALMERO.BLL.ETCL
                         else
                         {
                             _result = false;
-                            CheckResult _name = new CheckResult();
-                            _name.CheckedDataItem = item;
-                            _name.CheckType = CheckType.DataTypeCheck;
-                            _name.ServerityLevel = ServerityLevel.Error;
-                            _name.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("QsMode"), item.QsMode);
-                            _checkResult.Add(_name);
+                            CheckResult _chkRet = new CheckResult();
+                            _chkRet.CheckedDataItem = item;
+                            _chkRet.CheckType = CheckType.DataTypeCheck;
+                            _chkRet.ServerityLevel = ServerityLevel.Error;
+                            _chkRet.Message = string.Format("系统中[{0}]无法找到值为[{1}]的信息.", this.Mapping.GetTargetColumnNameBy("QsMode"), item.QsMode);
+                            _checkResult.Add(_chkRet);
                         }
                     }
                     _checkItems.Add(item);
@@ -278,11 +278,11 @@ namespace DALMERO.BLL.ETCL
             if (pItems != null && pItems.Length != 0)
             {
                 WSUserInfo _userInfo = CurrentUserInfo as WSUserInfo;
-                TransactionHelper _transaction = new TransactionHelper(_userInfo);
-                QsBankETCLDataItem[] _notDeleteItems = null;
+                TransactionHelper _transHelper = new TransactionHelper(_userInfo);
+                QsBankETCLDataItem[] _newItems = null;
 
-                _notDeleteItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
-                IDbTransaction tran = _transaction.CreateTransaction();
+                _newItems = base.ConvertTo<QsBankETCLDataItem>(pItems).ToArray();
+                IDbTransaction tran = _transHelper.CreateTransaction();
                 using (tran.Connection)
                 {
                     try
@@ -290,9 +290,9 @@ namespace DALMERO.BLL.ETCL
 
                         MS71_QuestionsBankDAO _DAO = new MS71_QuestionsBankDAO(_userInfo);
                         MS71_QuestionsBankInfo questionsbank = new MS71_QuestionsBankInfo();
-                        for (int i = 0; i < _notDeleteItems.Length; i++)
+                        for (int i = 0; i < _newItems.Length; i++)
                         {
-                            QsBankETCLDataItem item = _notDeleteItems[i];
+                            QsBankETCLDataItem item = _newItems[i];
                             Guid _QsID = Guid.NewGuid();
                             questionsbank = new MS71_QuestionsBankInfo();
                             questionsbank.TID = _QsID;
@@ -330,7 +330,7 @@ namespace DALMERO.BLL.ETCL
 
                         tran.Commit();
 
-                        return _notDeleteItems.Length;
+                        return _newItems.Length;
 
                     }
                     catch
