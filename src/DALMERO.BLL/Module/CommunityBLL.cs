@@ -62,7 +62,7 @@ namespace DALMERO.BLL.Module
                 TotalCount = Convert.ToInt32(ds.Tables[1].Rows[0][0]);
             List<Note> InnerNoteList = new List<Note>();
             Note oNote = new Note();
-            List<object> Row = new List<object>();
+            List<object> resultList = new List<object>();
             foreach (DataRow row in dt.Rows)
             {
                 DataRow[] dr = dtOrgNote.Select(" ParentID='" + row["TID"].ToString() + "'");
@@ -81,7 +81,7 @@ namespace DALMERO.BLL.Module
                     }
                 }
 
-                var rows = new
+                var resultRow = new
                 {
                     TID = row["TID"].ToString(),
                     PersonName = row["PersonName"].ToString(),
@@ -90,9 +90,9 @@ namespace DALMERO.BLL.Module
                     Content = row["MainContent"].ToString(),
                     NoteList = InnerNoteList
                 };
-                Row.Add(rows);
+                resultList.Add(resultRow);
             }
-            return Row;
+            return resultList;
         }
 
 

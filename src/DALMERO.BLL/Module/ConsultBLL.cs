@@ -4,7 +4,6 @@ using System.Linq;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
 using WS.Utility;
-using DALMERO.Infrastructure.Utility.App;
 
 namespace DALMERO.BLL.Module
 {
@@ -94,13 +93,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 sqlWhere += " and a.ContactPersonId in (";
-                sqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                sqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 sqlWhere += "  union all";
                 sqlWhere += "  select ts42.PersonID";
                 sqlWhere += "  from MS42_DepartmentGroup as ms42";
                 sqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 sqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                sqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                sqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
             }
 
             string sqlCondition = "";
@@ -141,13 +140,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 SqlWhere += " and ms46.CreatePersonID in (";
-                SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 SqlWhere += "  union all";
                 SqlWhere += "  select ts42.PersonID";
                 SqlWhere += "  from MS42_DepartmentGroup as ms42";
                 SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%市场%')";
+                SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%市场%')";
             }
 
             return ConsultManageDAO.GetConsultListForMarket(Condition, BeginDate, EndDate, start, end, SqlWhere, OrderBy);
@@ -173,50 +172,50 @@ namespace DALMERO.BLL.Module
                         {
                             SqlWhere += " and (ms46.LastFollowType='1'";//自己的免回访
                             SqlWhere += " and ms46.FollowPersonID in (";
-                            SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                            SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                             SqlWhere += "  union all";
                             SqlWhere += "  select ts42.PersonID";
                             SqlWhere += "  from MS42_DepartmentGroup as ms42";
                             SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                             SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                            SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                            SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
                             SqlWhere += "  )";
                            
                         }
                         else
                         {
                             SqlWhere += " and ms46.FollowPersonID in (";
-                            SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                            SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                             SqlWhere += "  union all";
                             SqlWhere += "  select ts42.PersonID";
                             SqlWhere += "  from MS42_DepartmentGroup as ms42";
                             SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                             SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                            SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                            SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
                         }
                     }
                     else
                     {
                         SqlWhere += " and ms46.FollowPersonID in (";
-                        SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                        SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                         SqlWhere += "  union all";
                         SqlWhere += "  select ts42.PersonID";
                         SqlWhere += "  from MS42_DepartmentGroup as ms42";
                         SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                         SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                        SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                        SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
                     }
                 }
                 else if (dsCheck.Tables[0].Rows.Count == 0)
                 {
                         SqlWhere += " and ms46.FollowPersonID in (";
-                        SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                        SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                         SqlWhere += "  union all";
                         SqlWhere += "  select ts42.PersonID";
                         SqlWhere += "  from MS42_DepartmentGroup as ms42";
                         SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                         SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                        SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                        SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
                 }
             }
 
@@ -244,13 +243,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 sqlWhere += " and t.PersonID in (";
-                sqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                sqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 sqlWhere += "  union all";
                 sqlWhere += "  select ts42.PersonID";
                 sqlWhere += "  from MS42_DepartmentGroup as ms42";
                 sqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 sqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                sqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                sqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
             }
 
             return ConsultManageDAO.GetConsultHead(BeginDate, EndDate, sqlWhere);
@@ -265,13 +264,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 SqlWhere += " and p.ContactPersonId in (";
-                SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 SqlWhere += "  union all";
                 SqlWhere += "  select ts42.PersonID";
                 SqlWhere += "  from MS42_DepartmentGroup as ms42";
                 SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
             }
 
             int start = (PageIndex - 1) * PageNum;
@@ -290,13 +289,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 SqlWhere += " and p.ContactPersonId in (";
-                SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 SqlWhere += "  union all";
                 SqlWhere += "  select ts42.PersonID";
                 SqlWhere += "  from MS42_DepartmentGroup as ms42";
                 SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%市场%')";
+                SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%市场%')";
             }
 
             int start = (PageIndex - 1) * PageNum;
@@ -314,13 +313,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 SqlWhere += " and p.ContactPersonId in (";
-                SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 SqlWhere += "  union all";
                 SqlWhere += "  select ts42.PersonID";
                 SqlWhere += "  from MS42_DepartmentGroup as ms42";
                 SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
+                SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%销售%')";
             }
 
             int start = (PageIndex - 1) * PageNum;
@@ -338,13 +337,13 @@ namespace DALMERO.BLL.Module
             if (!hasPermission)
             {
                 SqlWhere += " and p.ContactPersonId in (";
-                SqlWhere += "  select '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' as PersonID";
+                SqlWhere += "  select '" + CurrentUserInfo.PersonID + "' as PersonID";
                 SqlWhere += "  union all";
                 SqlWhere += "  select ts42.PersonID";
                 SqlWhere += "  from MS42_DepartmentGroup as ms42";
                 SqlWhere += "  left join TS42_01_GroupMember as ts42 on ms42.TID = ts42.GroupID and ts42.IsDelete = 0";
                 SqlWhere += "  left join MS05_Organization as ms05 on ms42.GroupType = ms05.TID";
-                SqlWhere += "  where ms42.ManagePersonID = '" + ((BasicUserInfo)CurrentUserInfo).PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%" + EscapeSql(Type) + "%')";
+                SqlWhere += "  where ms42.ManagePersonID = '" + CurrentUserInfo.PersonID + "' and ms42.IsDelete = 0 and ms05.OrgName like '%" + EscapeSql(Type) + "%')";
             }
 
             int start = (PageIndex - 1) * PageNum;

@@ -115,47 +115,47 @@ namespace DALMERO.BLL.Module
             #region 优化表格列宽
 
             //表头遍历
-            int hangtemp = 0, lietemp = 0, zijieshu = 0, bijiao = 0;
-            hangtemp = 0;
-            for (; hangtemp <= ListHead[RC - 1].Rows.Count; hangtemp++)
+            int colIndex = 0, rowIndex = 0, maxBytes = 0, cellBytes = 0;
+            colIndex = 0;
+            for (; colIndex <= ListHead[RC - 1].Rows.Count; colIndex++)
             {
                 //获得本列的最大的列宽
-                zijieshu = sheet.GetColumnWidth(hangtemp) / 256;
+                maxBytes = sheet.GetColumnWidth(colIndex) / 256;
 
                 //遍历此列的行
-                for (lietemp = 0; lietemp <= sheet.LastRowNum; lietemp++)
+                for (rowIndex = 0; rowIndex <= sheet.LastRowNum; rowIndex++)
                 {
                     #region 遍历
 
                     IRow row11;
-                    if (sheet.GetRow(lietemp) == null)
+                    if (sheet.GetRow(rowIndex) == null)
                     {
-                        row11 = sheet.CreateRow(lietemp);
+                        row11 = sheet.CreateRow(rowIndex);
                     }
                     else
                     {
-                        row11 = sheet.GetRow(lietemp);
+                        row11 = sheet.GetRow(rowIndex);
                     }
-                    if (row11.GetCell(hangtemp) != null)
+                    if (row11.GetCell(colIndex) != null)
                     {
 
-                        ICell cell = row11.GetCell(hangtemp);
+                        ICell cell = row11.GetCell(colIndex);
                         #region 判断字节长度
 
-                        bijiao = System.Text.Encoding.Default.GetBytes(cell + "").Length;
+                        cellBytes = System.Text.Encoding.Default.GetBytes(cell + "").Length;
 
 
-                        if (zijieshu < bijiao)
+                        if (maxBytes < cellBytes)
                         {
-                            zijieshu = bijiao;
+                            maxBytes = cellBytes;
                         }
                         #endregion
                     }
                     #endregion
                 }
-                zijieshu = zijieshu > 50 ? 50 : zijieshu;
-                zijieshu = zijieshu + 3;
-                sheet.SetColumnWidth(hangtemp, zijieshu * 256);
+                maxBytes = maxBytes > 50 ? 50 : maxBytes;
+                maxBytes = maxBytes + 3;
+                sheet.SetColumnWidth(colIndex, maxBytes * 256);
 
             }
             #endregion
@@ -282,10 +282,10 @@ namespace DALMERO.BLL.Module
                 cell5.SetCellValue("示例");
                 cell5.CellStyle = HeadStyle;
                 DataRow[] DRColumn = dtColumn.Select(" table_Id='" + DRTable[0]["table_Id"] + "'");
-                int rwoIndex = 4;
+                int rowIndex = 4;
                 for (int i = 0; i < DRColumn.Length; i++)
                 {
-                    IRow row0 = sheet.CreateRow(rwoIndex + i);
+                    IRow row0 = sheet.CreateRow(rowIndex + i);
                     row0.CreateCell(1).SetCellValue("");
                     row0.CreateCell(2).SetCellValue(DRColumn[i]["text"].ToString());
                     row0.CreateCell(3).SetCellValue(DRColumn[i]["role"].ToString());

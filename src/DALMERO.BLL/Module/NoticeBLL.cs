@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using DALMERO.BLL.Base;
 using WS.DAL.Module;
-using DALMERO.Infrastructure.Utility.App;
 using WS.Utility;
 
 namespace DALMERO.BLL.Module
@@ -58,14 +57,14 @@ namespace DALMERO.BLL.Module
         {
             NoticeDAO noticeDAO = new NoticeDAO(CurrentUserInfo);
             DataSet ds = noticeDAO.GetNewestUnSee();
-            DataTable PersonID = ds.Tables[0];
+            DataTable dtCreatePerson = ds.Tables[0];
             DataTable NewNotice = ds.Tables[1];
             string PID = "";
-            if (PersonID.Rows.Count > 0)
+            if (dtCreatePerson.Rows.Count > 0)
             {
-                PID = PersonID.Rows[0][0].ToString();
+                PID = dtCreatePerson.Rows[0][0].ToString();
             }
-            if (PID == ((BasicUserInfo)CurrentUserInfo).PersonID)
+            if (PID == CurrentUserInfo.PersonID)
             {
                 return new DataTable();
             }

@@ -27,8 +27,8 @@ namespace DALMERO.BLL.Module
             { 
                 DataTable firstTable = ds71.Tables[0];
                 DataTable secondTable = ds71.Tables[1];
-                DataTable threeTable = ds71.Tables[2];
-                DataTable fourTable = ds71.Tables[3];
+                DataTable thirdTable = ds71.Tables[2];
+                DataTable fourthTable = ds71.Tables[3];
                 var ExamID = r.Split('|')[0].ToString();
                 int sort = Convert.ToInt32(r.Split('|')[1]);
                 TS72_01_ExamDetailDAO ts72 = new TS72_01_ExamDetailDAO(CurrentUserInfo);
@@ -55,11 +55,11 @@ namespace DALMERO.BLL.Module
                 {
                     List<string> newList1 = new List<string>();
                     List<string> newList2 = new List<string>();
-                    string engTiemp = firstTable.Rows[0]["EN_Title"].ToString();
+                    string enTitle = firstTable.Rows[0]["EN_Title"].ToString();
                     string cnTitle = firstTable.Rows[0]["CN_Title"].ToString();
-                    if (!string.IsNullOrEmpty(engTiemp))
+                    if (!string.IsNullOrEmpty(enTitle))
                     {
-                        newList1 = engTiemp.Split(' ').ToList();
+                        newList1 = enTitle.Split(' ').ToList();
                         newList1 = newList1.OrderBy(item => Guid.NewGuid()).ToList();
                         
 
@@ -155,12 +155,12 @@ namespace DALMERO.BLL.Module
                 //左右图片组（连线）
                 TS72_03_ExamDetail_LineImgsInfo lineImgs = new TS72_03_ExamDetail_LineImgsInfo();
                 List<TS72_03_ExamDetail_LineImgsInfo> lineList = new List<TS72_03_ExamDetail_LineImgsInfo>();
-                if(threeTable.Rows.Count>0)
+                if(thirdTable.Rows.Count>0)
                 {
                     List<DataRow> newListLeft = new List<DataRow>();
                     List<DataRow> newListRight = new List<DataRow>();
-                    DataRow[] imgLeft = threeTable.Select(" ImgType='left'");
-                    DataRow[] imgRight = threeTable.Select(" ImgType='right'");
+                    DataRow[] imgLeft = thirdTable.Select(" ImgType='left'");
+                    DataRow[] imgRight = thirdTable.Select(" ImgType='right'");
                     foreach (DataRow d in imgLeft)
                     {
                         newListLeft.Add(d);
@@ -176,7 +176,7 @@ namespace DALMERO.BLL.Module
                     string LTemp1 = "";
                     string RTemp2 = "";                  
                     sAnswer = "";
-                    List<string> AwwerList = new List<string>();
+                    List<string> AnswerList = new List<string>();
                     //列出正确答案
                     if (!string.IsNullOrEmpty(sAnswer_Temp))
                     {
@@ -200,11 +200,11 @@ namespace DALMERO.BLL.Module
                                         RTemp2 = "R" + a;
                                     }
                                 }
-                                AwwerList.Add(LTemp1 + ":" + RTemp2 + ";");
+                                AnswerList.Add(LTemp1 + ":" + RTemp2 + ";");
                             }
                         }
-                        AwwerList = AwwerList.OrderBy(o=>o).ToList();
-                        foreach (var s in AwwerList)
+                        AnswerList = AnswerList.OrderBy(o=>o).ToList();
+                        foreach (var s in AnswerList)
                         {
                             sAnswer =sAnswer+ s;
                         }
@@ -245,7 +245,7 @@ namespace DALMERO.BLL.Module
                 //语音
                 TS72_04_ExamDetail_WordAudioInfo WordAudioInfo = new TS72_04_ExamDetail_WordAudioInfo();
                 List<TS72_04_ExamDetail_WordAudioInfo> WordList = new List<TS72_04_ExamDetail_WordAudioInfo>();
-                foreach (DataRow d in fourTable.Rows)
+                foreach (DataRow d in fourthTable.Rows)
                 {
                     WordAudioInfo = new TS72_04_ExamDetail_WordAudioInfo();
                     WordAudioInfo.TID = Guid.NewGuid();

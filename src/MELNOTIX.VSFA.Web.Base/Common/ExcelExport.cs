@@ -507,7 +507,6 @@ namespace MELNOTIX.VSFA.Web.Base.Common
 
             FileFolder.CompressDirectory(PhotoWorkDir, PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip", 9, 4);
             System.IO.Directory.Delete(PhotoWorkDir, true);
-            FileInfo fileInfoNew = new FileInfo(PhotoDirPath + "PhotoDown/ExcelAndPhoto" + name + ".zip");
         }
         private void InitializeWorkbook()
         {
@@ -518,7 +517,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
         }
 #endregion
 
-#region excel嬙建Excel导出
+#region excel创建Excel导出
 
         /// <summary>
         /// DataTableByExcel数据Excel文件
@@ -567,7 +566,7 @@ namespace MELNOTIX.VSFA.Web.Base.Common
 
 #endregion
 
-        //Тест用文档
+        //测试用文档
         private void GenerateData1(string name, DataTable dt, string tableXml)
         {
             //Sheetの名称 
