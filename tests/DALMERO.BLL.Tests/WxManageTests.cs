@@ -14,7 +14,7 @@ namespace DALMERO.BLL.Tests
     {
         private const string DefaultSchool = "a7c2e178-fb18-40c8-9e16-e118a6a796bf";
 
-        private static string P(object obj, params string[] names)
+        private static string Props(object obj, params string[] names)
         {
             return string.Join("|", names.Select(n => obj.GetType().GetProperty(n).GetValue(obj)));
         }
@@ -46,12 +46,12 @@ namespace DALMERO.BLL.Tests
 
             var obj = Login(wx, "ABC", openid, out has);
             Assert.Equal(1, has);
-            Assert.Equal(acc + "|h.png|teacher|" + school + "|139", P(obj, "TID", "WeImgUrl", "AccType", "SchoolID", "PhoneNo"));
+            Assert.Equal(acc + "|h.png|teacher|" + school + "|139", Props(obj, "TID", "WeImgUrl", "AccType", "SchoolID", "PhoneNo"));
             Assert.Equal(openid, Db.Query("select OpenID from MS10_WeChart_Person where TID=@p0", acc).Rows[0][0]);
 
             obj = Login(tea, "PW", openid, out has);
             Assert.Equal(1, has);
-            Assert.Equal(P(obj, "TID") + "|" + school + "|" + school + "|teacher|C9|" + tea + "|王老师|" + files + "/t.png|138|" + openid,
+            Assert.Equal(Props(obj, "TID") + "|" + school + "|" + school + "|teacher|C9|" + tea + "|王老师|" + files + "/t.png|138|" + openid,
                 Row("select * from MS10_WeChart_Person where UserName=@p0", tea, "TID", "ClientID", "SchoolID", "AccType", "MicCode", "OrgPersonID", "WeName", "WeImgUrl", "PhoneNo", "OpenID"));
 
             Login(stu, "sp", openid, out has);
@@ -59,7 +59,7 @@ namespace DALMERO.BLL.Tests
             Assert.Equal("student|" + school + "|" + stu + "|小明|" + files + "/StudentUpLoadImages/defaltPhoto.png",
                 Row("select * from MS10_WeChart_Person where UserName=@p0", stu, "AccType", "SchoolID", "OrgPersonID", "OrgPersonName", "WeImgUrl"));
 
-            Assert.Equal(files + "/StudentUpLoadImages/defaltPhoto.png", P(Login("e" + id, "pw", openid, out has), "WeImgUrl"));
+            Assert.Equal(files + "/StudentUpLoadImages/defaltPhoto.png", Props(Login("e" + id, "pw", openid, out has), "WeImgUrl"));
 
             Login(wx, "bad", openid, out has);
             Assert.Equal(0, has);
@@ -74,10 +74,10 @@ namespace DALMERO.BLL.Tests
             int has = 0;
             var obj = new WxManageBLL(new WSUserInfo()).WxOpenIDLogin(openid, "", "", "", ref has);
             Assert.Equal(1, has);
-            string person = P(obj, "TID");
+            string person = Props(obj, "TID");
             Assert.Equal("wx|student|C0064|骄傲的橙子|https://www.school-files.example/MicSchoolFiles/StudentUpLoadImages/defaltPhoto.png|" + DefaultSchool + "|" + DefaultSchool + "|" + person,
                 Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "Remark", "AccType", "MicCode", "WeName", "WeImgUrl", "SchoolID", "ClientID", "OrgPersonID"));
-            Login(P(obj, "userName"), "111111", openid, out has);
+            Login(Props(obj, "userName"), "111111", openid, out has);
             Assert.Equal(0, has);
             Assert.Equal(openid + "|" + DefaultSchool, Row("select * from MS15_Student where TID=@p0", person, "OpenID", "ClientID"));
 
@@ -85,7 +85,7 @@ namespace DALMERO.BLL.Tests
             has = 0;
             obj = new WxManageBLL(new WSUserInfo()).WxOpenIDLogin(openid, "n", "i", "m", ref has);
             Assert.Equal(1, has);
-            Assert.Equal(person + "|student|C0064", P(obj, "TID", "AccType", "MicCode"));
+            Assert.Equal(person + "|student|C0064", Props(obj, "TID", "AccType", "MicCode"));
         }
 
         [Fact]
@@ -93,14 +93,14 @@ namespace DALMERO.BLL.Tests
         {
             string openid = Guid.NewGuid().ToString();
             var obj = new WxManageBLL(Db.NewUser()).LoginByOpenID(openid, "Tom", "t.png");
-            Assert.Equal(P(obj, "PersonID") + "|open|C0064|Tom|t.png|" + DefaultSchool,
+            Assert.Equal(Props(obj, "PersonID") + "|open|C0064|Tom|t.png|" + DefaultSchool,
                 Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "TID", "AccType", "MicCode", "WeName", "WeImgUrl", "SchoolID"));
             int has;
             Login(Row("select * from MS10_WeChart_Person where OpenID=@p0", openid, "UserName"), "123456", openid, out has);
             Assert.Equal(0, has);
 
             var again = new WxManageBLL(Db.NewUser()).LoginByOpenID(openid, "", "");
-            Assert.Equal(P(obj, "PersonID", "OpenID", "WeName", "WeImgUrl"), P(again, "PersonID", "OpenID", "WeName", "WeImgUrl"));
+            Assert.Equal(Props(obj, "PersonID", "OpenID", "WeName", "WeImgUrl"), Props(again, "PersonID", "OpenID", "WeName", "WeImgUrl"));
             Assert.Equal(1, Db.Query("select * from MS10_WeChart_Person where OpenID=@p0", openid).Rows.Count);
         }
 

@@ -171,8 +171,8 @@ namespace DALMERO.BLL.Module
                         dojs.UserName = allstr.Substring(2, allstr.Length - 2);
                         if (WeImgUrl =="")
                         {
-                            string vv = WeImgUrl == "" ? "../StudentUpLoadImages/defaltPhoto.png" : WeImgUrl;
-                            dojs.WeImgUrl = "https://www.school-files.example/MicSchoolFiles" + vv.Substring(2, vv.Length - 2);
+                            string url = WeImgUrl == "" ? "../StudentUpLoadImages/defaltPhoto.png" : WeImgUrl;
+                            dojs.WeImgUrl = "https://www.school-files.example/MicSchoolFiles" + url.Substring(2, url.Length - 2);
                         }
                         else
                         {

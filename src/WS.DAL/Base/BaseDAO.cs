@@ -131,7 +131,7 @@ namespace WS.DAL.Base
         /// </summary>
         public void Create(T pEntity, IDbTransaction pTran)
         {
-            Dictionary<string, object> values = SetValues(pEntity);
+            Dictionary<string, object> values = GetNonNullValues(pEntity);
             values["ClientID"] = CurrentUserInfo.SchoolID;
             values["CreatePersonID"] = CurrentUserInfo.PersonID;
             values["CreateDateTime"] = DateTime.Now;
@@ -146,12 +146,12 @@ namespace WS.DAL.Base
         /// </summary>
         public int UpdateNotNull(T pEntity, IDbTransaction pTran)
         {
-            Dictionary<string, object> values = SetValues(pEntity);
+            Dictionary<string, object> values = GetNonNullValues(pEntity);
             return ExecuteNonQuery(string.Format("update {0} set {1} where TID=@TID", TableName,
                 string.Join(",", values.Keys.Where(k => k != "TID").Select(k => "`" + k + "`=@" + k))), values, pTran);
         }
 
-        private static Dictionary<string, object> SetValues(T pEntity)
+        private static Dictionary<string, object> GetNonNullValues(T pEntity)
         {
             return typeof(T).GetProperties()
                 .Select(p => new KeyValuePair<string, object>(p.Name, p.GetValue(pEntity)))

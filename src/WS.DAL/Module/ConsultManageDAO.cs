@@ -252,7 +252,7 @@ namespace WS.DAL.Module
             return GetStatistics("FollowPersonID", BeginDate, EndDate, start, end, SqlWhere);
         }
 
-        private DataSet GetAppiont(string pPersonColumn, string BeginDate, string EndDate, int start, int end, string SqlWhere, string Condition)
+        private DataSet GetAppoint(string pPersonColumn, string BeginDate, string EndDate, int start, int end, string SqlWhere, string Condition)
         {
             return GetPage("select a.TID as AppointID, a.AppointDate, a.IsArrive, ms46.TID as ConsultID, ms46.StudentName, ms46.ParentName, ms46.ParentTel,"
                 + " p.ContactPersonId, p.RealName", " from TS46_02_Appoint a join MS46_SaleConsult ms46 on ms46.TID=a.ConsultID and ms46.IsDelete=0"
@@ -266,7 +266,7 @@ namespace WS.DAL.Module
         /// </summary>
         public DataSet GetAppiontList(string BeginDate, string EndDate, int start, int end, string SqlWhere, string Condition)
         {
-            return GetAppiont("CreatePersonID", BeginDate, EndDate, start, end, SqlWhere, Condition);
+            return GetAppoint("CreatePersonID", BeginDate, EndDate, start, end, SqlWhere, Condition);
         }
 
         /// <summary>
@@ -274,7 +274,7 @@ namespace WS.DAL.Module
         /// </summary>
         public DataSet GetAppiontListForSale(string BeginDate, string EndDate, int start, int end, string SqlWhere, string Condition)
         {
-            return GetAppiont("FollowPersonID", BeginDate, EndDate, start, end, SqlWhere, Condition);
+            return GetAppoint("FollowPersonID", BeginDate, EndDate, start, end, SqlWhere, Condition);
         }
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace DALMERO.Infrastructure.Utility.ETCL
                 return table;
             }
             DataFormatter formatter = new DataFormatter();
-            List<int> cells = new List<int>();
+            List<int> columnIndexes = new List<int>();
             foreach (ICell cell in header.Cells.Where(c => formatter.FormatCellValue(c).Trim() != ""))
             {
                 if (table.Columns.Contains(formatter.FormatCellValue(cell).Trim()))
@@ -113,12 +113,12 @@ namespace DALMERO.Infrastructure.Utility.ETCL
                     throw new MissingColumnException(string.Format("工作表[{0}]的列[{1}]重复.", pSheet.SheetName, formatter.FormatCellValue(cell).Trim()));
                 }
                 table.Columns.Add(formatter.FormatCellValue(cell).Trim());
-                cells.Add(cell.ColumnIndex);
+                columnIndexes.Add(cell.ColumnIndex);
             }
             for (int r = pSheet.FirstRowNum + 1; r <= pSheet.LastRowNum; r++)
             {
                 IRow row = pSheet.GetRow(r);
-                string[] values = cells.Select(c => row == null ? "" : formatter.FormatCellValue(row.GetCell(c))).ToArray();
+                string[] values = columnIndexes.Select(c => row == null ? "" : formatter.FormatCellValue(row.GetCell(c))).ToArray();
                 if (values.Any(v => v.Trim() != ""))
                 {
                     table.Rows.Add(values);
